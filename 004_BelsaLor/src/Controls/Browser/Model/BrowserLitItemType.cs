@@ -1,0 +1,12 @@
+namespace BelsaLor.Controls.Browser.Model {
+
+    /// <summary>
+    /// UpFolder is the entry for going to the parent folder, listed apart from real directories and
+    /// files.
+    /// </summary>
+    public enum BrowserLitItemType {
+        UpFolder,
+        Directory,
+        File
+    };
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using BelsaLor.Analytics;
+
+namespace BelsaLor.Controls.Tutorial
+{
+    public partial class TutorialView4 :UserControl
+    {
+        public TutorialView4()
+        {
+            InitializeComponent ();
+        }
+
+        private void TutorialView4_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded fires again whenever the control re-enters the visual tree, so this screen
+            // may be reported more than once.
+            GoogleAnalytics.Instance.TrackScreenAsync ("kl_scr_tutorial4");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelsaLor.Enums {
+    public enum UpdateStatus {
+        /// <summary>
+        /// Required is a stronger state than Needed.
+        /// </summary>
+        None,
+        Needed,
+        Required,
+    }
+}
