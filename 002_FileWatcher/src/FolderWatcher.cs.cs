@@ -75,13 +75,13 @@ namespace FileWatcher
         {
             while (filePath.Length > 0)
             {
-                if (filePath[filePath.Length - 1] == '\\' || filePath[filePath.Length - 1] == ':')
+                if (filePath[filePath.Length - 1] == Path.DirectorySeparatorChar || filePath[filePath.Length - 1] == ':')
                     filePath = filePath.Substring(0, filePath.Length - 1);
                 else
                     break;
             }
 
-            int nPos = filePath.LastIndexOf('\\');
+            int nPos = filePath.LastIndexOf(Path.DirectorySeparatorChar);
             if (nPos < 0)
             { // K: 으로 시작하는 경우
                 nPos = filePath.LastIndexOf(':');
@@ -149,7 +149,7 @@ namespace FileWatcher
                         return true;
                 }
 
-                int nPos = filePath.LastIndexOf('\\');
+                int nPos = filePath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (nPos > 2)
                 {
                     return HasPropertyToSkip(filePath.Substring(0, nPos), false, true);

@@ -30,7 +30,7 @@ namespace FileWatcher
                 {
                     // A folder that is missing or invalid throws here and is skipped, while the
                     // other folders are still watched.
-                    watcher.StartWatch(folder + "\\", "*.*");
+                    watcher.StartWatch(folder + Path.DirectorySeparatorChar, "*.*");
                 }
                 catch (Exception)
                 {

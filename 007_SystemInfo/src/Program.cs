@@ -149,7 +149,7 @@ namespace SystemInfo
             {
                 // OpenSubKey returns null when a key is absent; a missing "Software" key throws
                 // here and is reported by the catch.
-                var registryKey = Registry.CurrentUser.OpenSubKey("Software").OpenSubKey("BelsaLor");
+                var registryKey = Registry.CurrentUser.OpenSubKey("Software").OpenSubKey("BelsaLor", true);
 
                 if (registryKey == null) return;
                 var jvmId = registryKey.GetValue("JavaProcess");
@@ -159,8 +159,6 @@ namespace SystemInfo
 
                 javaProcess.Kill();
 
-                // The key is opened without write access, so deletion throws and the stored id
-                // remains.
                 registryKey.DeleteValue("JavaProcess");
             }
             catch (Exception ex)

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using SystemInfo;
+using Xunit;
+
+namespace Tests.SystemInfo
+{
+    public class SystemInfoTests
+    {
+        private static int Run(string arg) =>
+            AppDomain.CurrentDomain.ExecuteAssembly(typeof(InfoKind).Assembly.Location, new[] { arg });
+
+        private static RegistryKey BelsaLorKey() => Registry.CurrentUser.CreateSubKey(@"Software\BelsaLor");
+
+        [Fact]
+        public void MemAnswersTheShareOfMemoryInUse()
+        {
+            var info = File.ReadAllLines("/proc/meminfo").ToDictionary(l => l.Split(':')[0], l => double.Parse(l.Split(':')[1].Trim().Split(' ')[0]));
+            var expected = (info["MemTotal"] - info["MemAvailable"]) / info["MemTotal"] * 100;
+            Assert.InRange(Run("Mem"), expected - 5, expected + 5);
+        }
+
+        [Fact]
+        public void CpuAnswersAPercentage()
+        {
+            Assert.InRange(Run("cpu"), 0, 100);
+        }
+
+        [Fact]
+        public void AgentKillEndsTheStoredJavaProcessAndForgetsIt()
+        {
+            var java = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            using (var key = BelsaLorKey()) key.SetValue("JavaProcess", java.Id);
+
+            Assert.Equal(1, Run("AgentKill"));
+
+            Assert.True(java.WaitForExit(5000));
+            using (var key = BelsaLorKey()) Assert.Null(key.GetValue("JavaProcess"));
+        }
+
+        [Fact]
+        public void LocalKeyIsWrittenOnceAndKept()
+        {
+            using (var key = BelsaLorKey()) key.DeleteValue("LocalKey", false);
+            Assert.Equal(0, Run("LocalKey"));
+            string first;
+            using (var key = BelsaLorKey()) first = (string)key.GetValue("LocalKey");
+            Assert.True(Guid.TryParse(first, out _));
+            Assert.Equal(0, Run("LocalKey"));
+            using (var key = BelsaLorKey()) Assert.Equal(first, key.GetValue("LocalKey"));
+        }
+
+        [Fact]
+        public void AnUnknownKindIsRefused()
+        {
+            Assert.Equal(-2, Run("Disk"));
+        }
+    }
+}
