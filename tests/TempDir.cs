@@ -16,6 +16,9 @@ namespace Tests
             return dir;
         }
 
+        /// <summary>A file beside the test assembly, such as a program built with it.</summary>
+        public static string Bin(string name) => Path.Combine(Path.GetDirectoryName(typeof(TempDir).Assembly.Location), name);
+
         public static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
