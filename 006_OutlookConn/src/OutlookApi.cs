@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using AppFramework.Utils;
 using Exception = System.Exception;
 using Store = Microsoft.Office.Interop.Outlook.Store;
 
