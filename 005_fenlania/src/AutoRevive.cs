@@ -246,7 +246,7 @@ namespace fenlania
             System.Threading.Thread.Sleep(2000);
 
             // These two exit codes are treated as deliberate exits and cause no revive.
-            if (m_processKIS.ExitCode == -2 || m_processKIS.ExitCode == 1073807364)
+            if (((Process)sender).ExitCode == -2 || ((Process)sender).ExitCode == 1073807364)
             {
                 return;
             }
@@ -270,7 +270,7 @@ namespace fenlania
             System.Threading.Thread.Sleep(2000);
             // Exit code -2 means a deliberate exit. Unlike the KIS handler, no crash count is
             // written here.
-            if (m_processKISAgent.ExitCode == -2)
+            if (((Process)sender).ExitCode == -2)
             {
                 return;
             }
@@ -467,7 +467,7 @@ namespace fenlania
             {
                 using (RegistryKey localKey = Registry.CurrentUser.OpenSubKey(@"Software\BelsaLor\", true))
                 {
-                    localKey.SetValue("JavaProcess", id, RegistryValueKind.String);
+                    localKey.SetValue("JavaProcess", id.ToString(), RegistryValueKind.String);
                 }
             }
             catch (Exception e)

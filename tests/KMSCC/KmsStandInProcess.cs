@@ -1,43 +1,31 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Threading;
-using KMSCC;
 
 namespace Tests.KMSCC
 {
-    /// <summary>Runs the KMS stand-in as its README command does, on a free loopback port.</summary>
+    /// <summary>The KMS stand-in on a free loopback port, serving a new folder.</summary>
     public sealed class KmsStandInProcess : IDisposable
     {
         public const string Key = "host-key-1";
         public const string User = "user@mail.example.com";
         public int Port { get; } = TempDir.FreePort();
         public string Folder { get; }
-        public Process Process { get; }
+        private readonly StandIn _standIn;
+        public Process Process => _standIn.Process;
 
         public KmsStandInProcess(string folder = null)
         {
             Folder = folder ?? TempDir.Create();
-            var exe = TempDir.Bin("KmsStandIn.exe");
-            Process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {Port} --key {Key} --folder \"{Folder}\" --user {User} --min-version 3")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            Process.StandardOutput.ReadLine();
+            _standIn = new StandIn("KmsStandIn.exe", $"--port {Port} --key {Key} --folder \"{Folder}\" --user {User} --min-version 3");
         }
 
         public static int Notify(int port, string message)
         {
-            var exe = TempDir.Bin("KmsStandIn.exe");
-            var p = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --notify {port} \"{message}\"") { UseShellExecute = false });
+            var p = Process.Start(new ProcessStartInfo("mono", $"\"{TempDir.Bin("KmsStandIn.exe")}\" --notify {port} \"{message}\"") { UseShellExecute = false });
             p.WaitForExit(20000);
             return p.ExitCode;
         }
 
-        public void Dispose()
-        {
-            if (!Process.HasExited) Process.Kill();
-        }
+        public void Dispose() => _standIn.Dispose();
     }
 }

@@ -1,5 +1,4 @@
 using fenlania.Checker;
-using fenlania.Comm;
 using fenlania.Localization;
 using Microsoft.Win32;
 using System;

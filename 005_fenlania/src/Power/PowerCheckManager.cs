@@ -31,7 +31,9 @@ namespace fenlania.Power
 
         public bool IsPowerOnline()
         {
-            PowerLineStatus powerLineStatus = SystemInformation.PowerStatus.PowerLineStatus;
+            PowerLineStatus powerLineStatus;
+            try { powerLineStatus = SystemInformation.PowerStatus.PowerLineStatus; }
+            catch (System.NotImplementedException) { powerLineStatus = PowerLineStatus.Unknown; }
             switch (powerLineStatus)
             {
                 case PowerLineStatus.Online:

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using fenlania.Was.Exceptions;
+using Microsoft.Win32;
+using BelsaLor.Exceptions;
 using Newtonsoft.Json;
 using RestSharp;
 
@@ -12,7 +13,7 @@ namespace fenlania.Was
 	/// </summary>
 	public abstract class RestApi
 	{
-		private const string ServerDomain = "https://www.service.example";
+		private static readonly string ServerDomain = (string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\BelsaLor", "ServerDomain", null) ?? "https://www.service.example";
 
 		/// <summary>
 		/// API Key 값 리턴.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using fenlania.Common;
+using BelsaLor.Api.Was.Model;
 using fenlania.Was.Exceptions;
 using RestSharp;
 
