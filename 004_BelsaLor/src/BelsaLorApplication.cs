@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Threading;
-using BelsaLor.Api.Was.Rest;
-using BelsaLor.Args;
 using BelsaLor.Controls.Message;
 using BelsaLor.Env;
 using BelsaLor.Localization;
@@ -81,7 +79,7 @@ namespace BelsaLor
             try
             {
                 // Reads a per-user list of Java process ids written as "pid;pid;...".
-                var keyNode = Registry.CurrentUser.OpenSubKey("Software/BelsaLor");
+                var keyNode = Registry.CurrentUser.OpenSubKey(@"Software\BelsaLor", true);
                 if (keyNode == null)
                 {
                     return;

@@ -4,13 +4,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AppFramework.Notification;
-using AppFramework.UI;
 using BelsaLor.Analytics;
-using BelsaLor.Configuration;
 using BelsaLor.Controls.Loading;
 using BelsaLor.Controls.Message;
 using BelsaLor.Controls.Message.Model;
-using BelsaLor.Devices;
 using BelsaLor.Env;
 using BelsaLor.Localization;
 

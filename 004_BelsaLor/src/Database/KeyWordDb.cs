@@ -145,12 +145,9 @@ namespace BelsaLor.Database
             }
         }
 
-        /// <summary>
-        /// OnCreateDefaultTable is called only when ExistTable returns true.
-        /// </summary>
         protected override void CheckTable()
         {
-            if (ExistTable(SearchKeywordTbl))
+            if (!ExistTable(SearchKeywordTbl))
             {
                 OnCreateDefaultTable();
             }

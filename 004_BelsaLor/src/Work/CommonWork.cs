@@ -1,6 +1,5 @@
 using BelsaLor.Api.Was;
 using BelsaLor.Api.Was.Model;
-using BelsaLor.Dialog;
 using BelsaLor.Enums;
 using BelsaLor.Env;
 using BelsaLor.Localization;
@@ -155,6 +154,53 @@ namespace BelsaLor.Work
             // Replaces the cached account. RefreshDeviceInfos reads its Email for pings, so call
             // this first.
             SharedData.Instance.AccountInfoData = WasApi.Instance.AccountProfile();
+        }
+
+        /// <summary>
+        /// Computers an account without premium may hold.
+        /// </summary>
+        public const int FreeComputerLimit = 2;
+
+        public enum StartStep { Main, LimitDevice, Indexing }
+
+        /// <summary>
+        /// Signs in with this PC's device key and keeps the session key, DES-encrypted, where
+        /// App.InitLoginSession reads it back.
+        /// </summary>
+        public static void Login(string email, string password)
+        {
+            var login = WasApi.Instance.Login(email, password, SharedData.Instance.CurrentDeviceKey);
+            var sessionFile = EnvConfigCommon.Instance.CommonEnvFolder + @"\session.apikey";
+            using (var writer = new System.IO.BinaryWriter(System.IO.File.Create(sessionFile)))
+            {
+                writer.Write(FileUtil.EncryptDES(login.ApiKey));
+            }
+            SharedData.Instance.ApiKey = login.ApiKey;
+            WasApi.Instance.ApiKey = login.ApiKey;
+        }
+
+        /// <summary>
+        /// After the account and devices are loaded: the main window when this PC is registered,
+        /// else the device limit when a free account holds its computers already, else the
+        /// indexing offer.
+        /// </summary>
+        public static StartStep GetStartStep()
+        {
+            if (SharedData.Instance.GetCurrentDeviceInfoData() != null)
+                return StartStep.Main;
+            if (SharedData.Instance.AccountInfoData.IsExpired && SharedData.Instance.GetHostDeviceInfoDataList().Count >= FreeComputerLimit)
+                return StartStep.LimitDevice;
+            return StartStep.Indexing;
+        }
+
+        /// <summary>
+        /// Registers this PC as a host device of the account and reloads the devices.
+        /// </summary>
+        public static void RegistCurrentDevice()
+        {
+            var deviceKey = SharedData.Instance.CurrentDeviceKey;
+            WasApi.Instance.DeviceRegist(deviceKey, Environment.MachineName, DeviceKind.Windows, deviceKey, "", "");
+            RefreshDeviceInfos();
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Xml;
 using AppFramework.Utils;
 using BelsaLor.Api.Agent.Model;
 using BelsaLor.Api.Agent.Request;
-using BelsaLor.Api.Was.Enum;
 using BelsaLor.Api.Was.Model;
 using BelsaLor.Enums;
 using BelsaLor.Env;

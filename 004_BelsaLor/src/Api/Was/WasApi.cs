@@ -485,7 +485,7 @@ namespace BelsaLor.Api.Was
                     data.UpdateStatus = BelsaLor.Enums.UpdateStatus.Required;
                 else if (minorV == minor)
                     data.UpdateStatus = (buildV < build) 
-                        ? BelsaLor.Enums.UpdateStatus.Recommended
+                        ? BelsaLor.Enums.UpdateStatus.Needed
                         : BelsaLor.Enums.UpdateStatus.None;
                 else
                     data.UpdateStatus = BelsaLor.Enums.UpdateStatus.None;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AppFramework.Dialogs;
 using AppFramework.Utils;
 using KMSCC;
 using BelsaLor.Api.Agent;
@@ -23,7 +22,6 @@ using BelsaLor.Tasks.Download;
 using BelsaLor.Tasks.Browser;
 using BelsaLor.Utils;
 using WpfBaseLibrary.Util;
-using WpfBaseLibrary.ViewModels.AbstractClasses;
 using System.Reactive.Linq;
 
 namespace BelsaLor.Controls.Browser

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using BelsaLor.Analytics;
 using BelsaLor.Controls.Message;
 using BelsaLor.Enums;
-using BelsaLor.Extensions;
 using BelsaLor.Localization;
 using BelsaLor.Work;
 using WpfBaseLibrary.Util;
@@ -54,7 +53,7 @@ namespace BelsaLor.Controls.Login
             // dispatcher before they touch Cursor or show a message box.
             Observable.Start(() =>
             {
-                var tmpList = Env.SharedData.Instance.GetHostDeviceInfoDataList();
+                var tmpList = BelsaLor.Env.SharedData.Instance.GetHostDeviceInfoDataList();
                 // Removal is sequential; the first failing DeviceRemove ends the loop and skips
                 // the refresh, leaving earlier devices already removed.
                 foreach (var item in tmpList)

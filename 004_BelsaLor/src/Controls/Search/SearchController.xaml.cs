@@ -8,7 +8,6 @@ using BelsaLor.Controls.Search.Model;
 using BelsaLor.Enums;
 using BelsaLor.Env;
 using BelsaLor.Localization;
-using BelsaLor.Models;
 using BelsaLor.Utils;
 using BelsaLor.Work;
 using System;
@@ -25,7 +24,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using log4net;
 using System.Reflection;
-using AppFramework.Mvvm;
 
 namespace BelsaLor.Controls.Search
 {
@@ -72,6 +70,7 @@ namespace BelsaLor.Controls.Search
             // Observers are added here but never removed in this class.
             NotificationCenter.DefaultCenter.AddObserver(this, "changed_user_info");
             NotificationCenter.DefaultCenter.AddObserver(this, "toast_main");
+            NotificationCenter.DefaultCenter.AddObserver(this, "env_close");
 
             NotificationCenter.DefaultCenter.AddObserver(this, "command_next_page");
             NotificationCenter.DefaultCenter.AddObserver(this, "command_next_block");
@@ -213,8 +212,6 @@ namespace BelsaLor.Controls.Search
             }
 			else if (notificationName.Equals("env_close")) // 환경설정 창이 닫히는 이벤트
 			{
-                // "env_close" is handled here, but the constructor does not register for it, so
-                // this branch runs only if another observer registration exists.
                 GoogleAnalytics.Instance.TrackScreenAsync(_mainScreen[MainScreen.SearchResult].Visibility == Visibility.Visible ? "kl_scr_search_result" : "kl_scr_main");
 			}
 		}

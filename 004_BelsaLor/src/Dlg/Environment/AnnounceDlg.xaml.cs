@@ -10,7 +10,6 @@ using BelsaLor.Api.Was;
 using BelsaLor.Model;
 using BelsaLor.Enums;
 using BelsaLor.Env;
-using BelsaLor.Extensions;
 using BelsaLor.Utils;
 using WpfBaseLibrary.Util;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text;
+using System.Web;
 using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Navigation;
@@ -11,7 +12,6 @@ using BelsaLor.Enums;
 using BelsaLor.Localization;
 using BelsaLor.Work;
 using BelsaLor.Controls.Message;
-using RestSharp.Contrib;
 
 namespace BelsaLor.Dlg.Environment
 {

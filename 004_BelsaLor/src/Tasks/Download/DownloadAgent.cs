@@ -9,7 +9,6 @@ using BelsaLor.Enums;
 using BelsaLor.Env;
 using BelsaLor.Exceptions.Download;
 using BelsaLor.Model;
-using BelsaLor.Properties;
 using BelsaLor.Utils;
 
 namespace BelsaLor.Tasks.Download

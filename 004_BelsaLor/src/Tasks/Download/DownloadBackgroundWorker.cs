@@ -11,7 +11,6 @@ using BelsaLor.Enums;
 using BelsaLor.Env;
 using BelsaLor.Exceptions.Download;
 using BelsaLor.Utils;
-using AppFramework.Markups;
 using KMSCC;
 using log4net;
 

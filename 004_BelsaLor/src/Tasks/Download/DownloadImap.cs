@@ -8,7 +8,6 @@ using BelsaLor.Env;
 using BelsaLor.Utils;
 using KMSCC.Network;
 using S22.Imap;
-using MailPriority = BelsaLor.Api.Mail.Model.MailPriority;
 
 namespace BelsaLor.Tasks.Download
 {
@@ -98,7 +97,7 @@ namespace BelsaLor.Tasks.Download
         /// Writes the message as .eml through an SMTP pickup folder: the send drops exactly one
         /// file into a new GUID folder, and that file is copied to the stream.
         /// </summary>
-        private void ToEMLStream(MailMessage msg, Stream str)
+        internal static void ToEMLStream(MailMessage msg, Stream str)
         {
             using (var client = new SmtpClient())
             {

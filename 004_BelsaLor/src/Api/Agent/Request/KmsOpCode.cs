@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using System.Xml.Serialization;
 using BelsaLor.Api.Was.Model;
 using BelsaLor.Model;
@@ -131,6 +132,30 @@ namespace BelsaLor.Api.Agent.Request
         /// </summary>
         [XmlElement("devicekey")]
         public string DeviceKey { get; set; }
+    }
+
+    [Serializable, XmlRoot(KmsOpCode.KmsDownloadThumbnail)]
+    public class KmsDownloadThumbnail : KmsOpCode
+    {
+        public KmsDownloadThumbnail() : base(KmsOpCode.KmsDownloadThumbnail) { }
+
+        /// <summary>
+        /// 파일 경로
+        /// </summary>
+        [XmlElement("filepath")]
+        public XmlCDataSection FilePath { get; set; }
+
+        /// <summary>
+        /// 다운로드 시작 위치
+        /// </summary>
+        [XmlElement("offset")]
+        public int OffSet { get; set; }
+
+        [XmlElement("width")]
+        public int Width { get; set; }
+
+        [XmlElement("height")]
+        public int Height { get; set; }
     }
 
     [Serializable, XmlRoot(KmsOpCode.KmsGetDirectoryInfo)]

@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Navigation;
 using BelsaLor.Env;
-using RestSharp.Contrib;
+using System.Web;
 
 namespace BelsaLor.Api.ThirdParty.Dropbox
 {

@@ -164,7 +164,7 @@ namespace BelsaLor.Controls.Env.Device
                           IndicatorWindow.HideLoadingIndicator(this);
                           // Other screens listening for "device_redraw" are told before this list
                           // is rebuilt.
-                          NotificationCenter.DefaultCenter.PostNotification(this, "device_redraw");
+                          NotificationCenter.DefaultCenter.PostNotification(this, "device_redraw", null);
                           InitDeviceList();
                       }, exception =>
                       {

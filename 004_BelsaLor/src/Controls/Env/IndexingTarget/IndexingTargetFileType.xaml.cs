@@ -10,7 +10,6 @@ using BelsaLor.Api.Agent.Model;
 using BelsaLor.Enums;
 using BelsaLor.Env;
 using BelsaLor.Exceptions;
-using BelsaLor.Properties;
 using BelsaLor.Utils;
 using Newtonsoft.Json;
 using BelsaLor.Api;
