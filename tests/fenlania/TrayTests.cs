@@ -1,3 +1,4 @@
+extern alias tray;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -6,9 +7,9 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using fenlania;
-using fenlania.Power;
-using fenlania.Scheduler;
+using tray::fenlania;
+using tray::fenlania.Power;
+using tray::fenlania.Scheduler;
 using KMSCC;
 using Microsoft.Win32;
 using Xunit;

@@ -475,8 +475,8 @@ namespace BelsaLor.Api.Was
             var build = Convert.ToInt32(versionTokens[2]);
 
             // A newer major or minor version marks the update Required, while a newer build alone
-            // only marks it Recommended. With server "2.4.17", a client at 2.3.99 gets Required,
-            // 2.4.16 gets Recommended, and 2.4.17 or 3.0.0 gets None.
+            // only marks it Needed. With server "2.4.17", a client at 2.3.99 gets Required,
+            // 2.4.16 gets Needed, and 2.4.17 or 3.0.0 gets None.
             if(majorV < major)
                 data.UpdateStatus = BelsaLor.Enums.UpdateStatus.Required;
             else if(majorV == major)

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Tests.KMSCC;
+
+namespace Tests.BelsaLor
+{
+    /// <summary>
+    /// The client's classes run in an AppDomain whose base folder is the test output, where a
+    /// ServerInfo.xml points EnvServer at the WAS stand-in and at the KMS stand-in as the router, as
+    /// the file beside BelsaLor.exe does. The stand-ins live as long as the test run.
+    /// </summary>
+    public static class BelsaLorHost
+    {
+        private static readonly Lazy<AppDomain> Domain = new Lazy<AppDomain>(Create);
+
+        public static WasStandInProcess Was { get; private set; }
+
+        public static KmsStandInProcess Router { get; private set; }
+
+        private static AppDomain Create()
+        {
+            Was = new WasStandInProcess("--version 1.2.3 --maintenance true --message Maintenance_tonight");
+            Router = new KmsStandInProcess();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                Was.Dispose();
+                Router.Dispose();
+            };
+            File.WriteAllText(TempDir.Bin("ServerInfo.xml"),
+                $"<ServerInfo><ApiDomain>{Was.Url}</ApiDomain><WebDomain>{Was.Url}</WebDomain>" +
+                $"<RouterServerIp>127.0.0.1</RouterServerIp><RouterServerPort>{Router.Port}</RouterServerPort></ServerInfo>");
+            var domain = AppDomain.CreateDomain("BelsaLor", null, new AppDomainSetup { ApplicationBase = TempDir.Bin("") });
+            domain.SetData("was", Was.Url);
+            domain.SetData("router", Router.Port);
+            domain.SetData("routerFolder", Router.Folder);
+            return domain;
+        }
+
+        /// <summary>Runs a static test body in the client's domain; what it throws comes back here.</summary>
+        public static void Run(CrossAppDomainDelegate body)
+        {
+            Domain.Value.DoCallBack(body);
+        }
+    }
+}
