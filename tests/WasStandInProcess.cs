@@ -21,14 +21,16 @@ namespace Tests
         }
 
         /// <summary>Posts a form to /v1/{section}/{command}.json and returns result.data.</summary>
-        public JToken Post(string path, string apiKey, params string[] fields)
+        public JToken Post(string path, string apiKey, params string[] fields) => PostTo(Url, path, apiKey, fields);
+
+        public static JToken PostTo(string url, string path, string apiKey, params string[] fields)
         {
             using (var client = new WebClient())
             {
                 if (apiKey != null) client.Headers["Authorization"] = $"ApiKey api_key=\"{apiKey}\"";
                 var form = new NameValueCollection();
                 for (var i = 0; i + 1 < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
-                var result = JObject.Parse(Encoding.UTF8.GetString(client.UploadValues($"{Url}/v1/{path}.json", form)))["result"];
+                var result = JObject.Parse(Encoding.UTF8.GetString(client.UploadValues($"{url}/v1/{path}.json", form)))["result"];
                 if ((string)result["status"] != "success") throw new InvalidOperationException("was error " + result["code"]);
                 return result["data"];
             }

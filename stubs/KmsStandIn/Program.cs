@@ -138,7 +138,7 @@ namespace KmsStandIn
                 case KMSOpcode.KMS_OPCODE_AGENT_DOWNLOADFILE:
                     var download = Download(request[0].GetStr(true), Load(request[1].GetStr(true)));
                     reply.Enqueue(new KMSParam(reply, download.Item1, true));
-                    reply.Enqueue(new KMSParam(reply, download.Item2, download.Item3, false));
+                    reply.Enqueue(new KMSParam(reply, download.Item2, download.Item3, download.Item4));
                     break;
                 case KMSOpcode.KMS_OPCODE_AGENT_UPLOADFILE:
                     Load(request[1].GetStr(true));
@@ -190,14 +190,20 @@ namespace KmsStandIn
             return full;
         }
 
-        /// <summary>The reply string, the file to send and its start offset.</summary>
-        private Tuple<string, string, long> Download(string name, XmlDocument doc)
+        /// <summary>The reply string, the file to send, its start offset and whether it is deleted once sent.</summary>
+        private Tuple<string, string, long, bool> Download(string name, XmlDocument doc)
         {
             var path = Resolve(doc.SelectSingleNode("//filepath")?.InnerText ?? "");
             if (!File.Exists(path))
                 throw new KMSException(KMSException.ERR_FILENOTFOUND1, "file not found");
             long.TryParse(doc.SelectSingleNode("//offset")?.InnerText, out var offset);
-            return Tuple.Create(name, path, offset);
+            if (name == "kms_download_thumbnail")
+            {
+                int.TryParse(doc.SelectSingleNode("//width")?.InnerText, out var width);
+                int.TryParse(doc.SelectSingleNode("//height")?.InnerText, out var height);
+                return Tuple.Create(name, Thumbnail(path, width, height), 0L, true);
+            }
+            return Tuple.Create(name, path, offset, false);
         }
     }
 }

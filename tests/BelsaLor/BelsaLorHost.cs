@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Tests.KMSCC;
 
 namespace Tests.BelsaLor
@@ -20,7 +21,7 @@ namespace Tests.BelsaLor
         private static AppDomain Create()
         {
             Was = new WasStandInProcess("--version 1.2.3 --maintenance true --message Maintenance_tonight");
-            Router = new KmsStandInProcess();
+            Router = new KmsStandInProcess(user: null);
             AppDomain.CurrentDomain.ProcessExit += (s, e) =>
             {
                 Was.Dispose();
@@ -36,10 +37,29 @@ namespace Tests.BelsaLor
             return domain;
         }
 
-        /// <summary>Runs a static test body in the client's domain; what it throws comes back here.</summary>
+        /// <summary>Runs a static test body in the client's domain; a failure there fails the test here.</summary>
         public static void Run(CrossAppDomainDelegate body)
         {
-            Domain.Value.DoCallBack(body);
+            var runner = (Runner)Domain.Value.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+            var failure = runner.Run(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name);
+            if (failure != null)
+                throw new Xunit.Sdk.XunitException(failure);
+        }
+
+        private class Runner : MarshalByRefObject
+        {
+            public string Run(string typeName, string methodName)
+            {
+                try
+                {
+                    Type.GetType(typeName).GetMethod(methodName, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Invoke(null, null);
+                    return null;
+                }
+                catch (TargetInvocationException e)
+                {
+                    return e.InnerException.ToString();
+                }
+            }
         }
     }
 }

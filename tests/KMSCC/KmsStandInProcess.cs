@@ -10,13 +10,16 @@ namespace Tests.KMSCC
         public const string User = "user@mail.example.com";
         public int Port { get; } = TempDir.FreePort();
         public string Folder { get; }
+        public string HostKey { get; }
         private readonly StandIn _standIn;
         public Process Process => _standIn.Process;
 
-        public KmsStandInProcess(string folder = null)
+        public KmsStandInProcess(string folder = null, string key = Key, string user = User)
         {
             Folder = folder ?? TempDir.Create();
-            _standIn = new StandIn("KmsStandIn.exe", $"--port {Port} --key {Key} --folder \"{Folder}\" --user {User} --min-version 3");
+            HostKey = key;
+            var userOption = user == null ? "" : "--user " + user;
+            _standIn = new StandIn("KmsStandIn.exe", $"--port {Port} --key {key} --folder \"{Folder}\" {userOption} --min-version 3");
         }
 
         public static int Notify(int port, string message)
