@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using System.Net.Mail;
 using System.Net.Mime;
-using System.Text;
 
 namespace S22.Imap
 {
@@ -60,7 +59,6 @@ namespace S22.Imap
                 }
             }
             message.Body = string.Join("\r\n", lines, Math.Min(i + 1, lines.Length), Math.Max(0, lines.Length - i - 1));
-            message.BodyEncoding = Encoding.UTF8;
             return message;
         }
 
