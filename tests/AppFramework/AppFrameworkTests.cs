@@ -176,6 +176,18 @@ namespace Tests.AppFramework
             Assert.Equal(1577836800d, DateUtil.DateTimeToLong(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
             Assert.True(ValidationUtil.IsValidEmail("a.b@mail.example.com"));
             Assert.False(ValidationUtil.IsValidEmail("a..b@mail"));
+
+            var folder = Path.Combine(TempDir.Create(), "made");
+            Assert.True(FolderUtil.CreateFolderIfNotExist(folder));
+            Assert.True(Directory.Exists(folder));
+
+            using (var bitmap = new System.Drawing.Bitmap(40, 40))
+            using (var g = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                DrawUtil.DrawRoundRect(g, System.Drawing.Pens.Black, 0, 0, 39, 39, 8, System.Drawing.Brushes.Red);
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), bitmap.GetPixel(20, 20).ToArgb());
+                Assert.Equal(0, bitmap.GetPixel(0, 0).A);
+            }
         }
     }
 }

@@ -156,11 +156,17 @@ namespace Tests.BelsaLor
         }
 
         [Fact]
-        public void MobileDownloadAsksThePhoneThenFetchesFromIt() => BelsaLorHost.Run(Mobile);
+        public void MobileDownloadAsksThePhoneThenFetchesFromIt()
+        {
+            BelsaLorHost.Run(Mobile);
+            Assert.True(BelsaLorHost.Was.StandIn.Printed("push_send " + PhoneKey + " download_request"));
+        }
+
+        private const string PhoneKey = "phone-push-1";
 
         private static void Mobile()
         {
-            using (var phone = new KmsStandInProcess(key: "phone-" + Guid.NewGuid().ToString("N").Substring(0, 6)))
+            using (var phone = new KmsStandInProcess(key: PhoneKey))
             {
                 File.WriteAllText(Path.Combine(phone.Folder, "IMG_0001.txt"), "from the phone");
                 var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
