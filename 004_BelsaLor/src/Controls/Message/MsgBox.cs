@@ -23,6 +23,15 @@ namespace BelsaLor.Controls.Message
         }
 
         /// <summary>
+        /// Shows why a WAS call failed: the server's own error text, else that it can't be reached.
+        /// </summary>
+        public static MessageBoxResult ShowWasError(System.Exception e)
+        {
+            var wasError = e as BelsaLor.Exceptions.WasApiException;
+            return Show(wasError != null ? wasError.ErrorMessage : Localize.was_error_connectfail);
+        }
+
+        /// <summary>
         /// Shows the MsgBox with the specified title and description
         /// </summary>
         /// <param name="title"></param>

@@ -6,7 +6,6 @@ namespace BelsaLor.Dlg.Environment
 
     using BelsaLor.Api.Was;
     using BelsaLor.Controls.Message;
-    using BelsaLor.Exceptions;
     using BelsaLor.Localization;
     using BelsaLor.Utils;
 
@@ -43,13 +42,9 @@ namespace BelsaLor.Dlg.Environment
                 WasApi.Instance.UpdatePassword(InputPassword.Password, InputNewPassword.Password);
                 DialogResult = true;
             }
-            catch (WasApiException ex)
+            catch (Exception ex)
             {
-                MsgBox.Show(ex.ErrorMessage);
-            }
-            catch (Exception)
-            {
-                MsgBox.Show(Localize.was_error_connectfail);
+                MsgBox.ShowWasError(ex);
             }
         }
     }

@@ -8,8 +8,6 @@ namespace BelsaLor.Dlg.Login
     using BelsaLor.Controls.Login;
     using BelsaLor.Controls.Login.Model;
     using BelsaLor.Controls.Message;
-    using BelsaLor.Exceptions;
-    using BelsaLor.Localization;
     using BelsaLor.Work;
 
     /// <summary>
@@ -56,14 +54,9 @@ namespace BelsaLor.Dlg.Login
             {
                 CommonWork.Login(e.Email, e.Password);
             }
-            catch (WasApiException ex)
+            catch (Exception ex)
             {
-                MsgBox.Show(ex.ErrorMessage);
-                return;
-            }
-            catch (Exception)
-            {
-                MsgBox.Show(Localize.was_error_connectfail);
+                MsgBox.ShowWasError(ex);
                 return;
             }
 

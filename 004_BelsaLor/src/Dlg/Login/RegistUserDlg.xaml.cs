@@ -6,8 +6,6 @@ namespace BelsaLor.Dlg.Login
     using BelsaLor.Api.Was;
     using BelsaLor.Controls.Login.Model;
     using BelsaLor.Controls.Message;
-    using BelsaLor.Exceptions;
-    using BelsaLor.Localization;
     using BelsaLor.Utils;
 
     /// <summary>
@@ -26,14 +24,9 @@ namespace BelsaLor.Dlg.Login
             {
                 WasApi.Instance.Registration(e.Email, e.Password, LocaleUtil.GetIsoTwoLetterRegionName(), LocaleUtil.GetInstalledLocale());
             }
-            catch (WasApiException ex)
+            catch (Exception ex)
             {
-                MsgBox.Show(ex.ErrorMessage);
-                return;
-            }
-            catch (Exception)
-            {
-                MsgBox.Show(Localize.was_error_connectfail);
+                MsgBox.ShowWasError(ex);
                 return;
             }
 
