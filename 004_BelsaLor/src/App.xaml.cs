@@ -34,6 +34,8 @@ namespace BelsaLor
 
             InitLoginSession();
 
+            // Message boxes above close before any other window opens; from here on the last window closed ends the program.
+            ShutdownMode = ShutdownMode.OnLastWindowClose;
             if (SharedData.Instance.ApiKey == null)
             {
                 //session이 없을 경우 로그인 화면으로 간다. 

@@ -4,11 +4,14 @@
 //   200 {"result":{"status":"success","data":...}} or {"result":{"status":"fail","code":N}}
 // It keeps accounts, API keys, devices, payments and notices in memory and answers from them.
 // Times are seconds since 1970-01-01 UTC. A new account is unpaid: its premium runs out when it is
-// made, and only payment/register, a client's own call, moves it on. Each push_send is written to
-// standard output as "push_send <device_key> <message_type> <message>".
+// made, and only payment/register, a client's own call, moves it on by its term in months; it
+// refuses every coupon. Each push_send is written to standard output as
+// "push_send <device_key> <message_type> <message>", and each new password that reset_password
+// sets (the real server mails it) as "reset_password <email> <password>".
 //   WasStandIn.exe --port N [--version 1.0.0] [--maintenance true] [--message TEXT]
 // Codes: 1001 a parameter is missing, 1002 the email is taken, 1003 no such account, 1005 wrong
-// password, 1202 no or an unknown API key, 2001 no such device, 4001 no such notice.
+// password, 1202 no or an unknown API key, 2001 no such device, 3001 an invalid coupon, 4001 no
+// such notice.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -168,7 +171,9 @@ namespace WasStandIn
                     _keys.Remove(key);
                     return null;
                 case "account/reset_password":
-                    Find(Need(form, "email")).Password = Guid.NewGuid().ToString("N").Substring(0, 8);
+                    var reset = Find(Need(form, "email"));
+                    reset.Password = Guid.NewGuid().ToString("N").Substring(0, 8);
+                    Console.WriteLine("reset_password {0} {1}", reset.Email, reset.Password);
                     return null;
                 case "account/profile":
                     var a = Session(key);
@@ -237,13 +242,14 @@ namespace WasStandIn
                 case "payment/register":
                     var payer = Session(key);
                     var term = int.Parse(Need(form, "term"));
+                    if (Need(form, "payment_type") == "3") throw new WasException(3001);
                     var payment = new JObject
                     {
                         ["payment_type"] = int.Parse(Need(form, "payment_type")), ["payment_key"] = Need(form, "payment_key"),
                         ["created_time"] = Now, ["term"] = term, ["description"] = form["description"] ?? "",
                     };
                     payer.Payments.Add(payment);
-                    payer.ExpireDate = Math.Max(payer.ExpireDate, Now) + term * 86400L;
+                    payer.ExpireDate = DateTimeOffset.FromUnixTimeSeconds(Math.Max(payer.ExpireDate, Now)).AddMonths(term).ToUnixTimeSeconds();
                     return payment;
                 case "payment/list":
                     return new { total = Session(key).Payments.Count, list = Session(key).Payments.Skip(int.Parse(form["offset"] ?? "0")).Take(int.Parse(form["limit"] ?? "20")) };

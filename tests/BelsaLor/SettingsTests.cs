@@ -75,20 +75,23 @@ namespace Tests.BelsaLor
         }
 
         [Fact]
-        public void PremiumRunsFromAPaymentAndShowsInTheHistory() => BelsaLorHost.Run(Premium);
+        public void ACouponIsRefusedAndAPaidYearLoads() => BelsaLorHost.Run(Premium);
 
         private static void Premium()
         {
             SignIn();
             Assert.True(WasApi.Instance.AccountProfile().IsExpired);
+            Assert.Equal(3001, Assert.Throws<WasApiException>(() => WasApi.Instance.Payment(PaymentType.Coupon, "coupon-1", 0, "coupon")).ErrorCode);
+            Assert.True(WasApi.Instance.AccountProfile().IsExpired);
             Assert.Empty(WasApi.Instance.PaymentList(0, 20));
 
-            WasApi.Instance.Payment(PaymentType.Coupon, "coupon-1", 30, "one month");
+            // the payment side: PayPal's notice registers a year (12 months)
+            WasStandInProcess.PostTo((string)AppDomain.CurrentDomain.GetData("was"), "payment/register", SharedData.Instance.ApiKey,
+                "payment_type", ((int)PaymentType.PayPal).ToString(), "payment_key", "paypal-1", "term", "12");
             var profile = WasApi.Instance.AccountProfile();
             Assert.False(profile.IsExpired);
-            Assert.InRange((profile.ExpireDate - DateTime.Now).TotalDays, 29, 31);
-            var history = WasApi.Instance.PaymentList(0, 20).Single();
-            Assert.Equal(PaymentType.Coupon, history.PaymentType);
+            Assert.InRange((profile.ExpireDate - DateTime.Now.AddYears(1)).TotalDays, -1, 1);
+            Assert.Equal(PaymentType.PayPal, WasApi.Instance.PaymentList(0, 20).Single().PaymentType);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace WpfBaseLibrary.Applications
         {
             _singleInstance = new Mutex(true, "WpfBaseLibrary." + Process.GetCurrentProcess().ProcessName, out var created);
             if (!created)
-                Shutdown();
+                Environment.Exit(0);
         }
 
         /// <summary>

@@ -1,11 +1,15 @@
 namespace BelsaLor.Dlg.Login
 {
     using System;
+    using System.IO;
     using System.Reactive.Linq;
     using System.Windows;
 
+    using BelsaLor.Api.Was;
     using BelsaLor.Controls.Login;
     using BelsaLor.Controls.Message;
+    using BelsaLor.Env;
+    using BelsaLor.Exceptions;
     using BelsaLor.Localization;
     using BelsaLor.Work;
 
@@ -31,7 +35,16 @@ namespace BelsaLor.Dlg.Login
                 .ObserveOn(this)
                 .Subscribe(unit => ShowNext(), exception =>
                 {
-                    MsgBox.Show(Localize.was_error_connectfail);
+                    if ((exception as WasApiException)?.ErrorCode == 1202)
+                    {
+                        // The WAS no longer knows the stored session: drop it and sign in again.
+                        MsgBox.ShowWasError(exception);
+                        File.Delete(EnvConfigCommon.Instance.CommonEnvFolder + @"\session.apikey");
+                        SharedData.Instance.ApiKey = WasApi.Instance.ApiKey = null;
+                        new LoginDlg().Show();
+                    }
+                    else
+                        MsgBox.Show(Localize.was_error_connectfail);
                     Close();
                 });
         }
@@ -42,7 +55,8 @@ namespace BelsaLor.Dlg.Login
             {
                 case CommonWork.StartStep.LimitDevice:
                     var limit = new LimitDeviceView();
-                    limit.DeleteConfirm += (sender, args) => ShowNext();
+                    limit.DeleteConfirm += (sender, args) => Observable.Start(CommonWork.RefreshDeviceInfos).ObserveOn(this)
+                        .Subscribe(unit => ShowNext(), exception => MsgBox.ShowWasError(exception));
                     ViewHost.Content = limit;
                     break;
                 case CommonWork.StartStep.Indexing:

@@ -17,6 +17,14 @@ namespace BelsaLor.Api.Was.Model
 
         private DispatcherTimer _expireTimer;
 
+        /// <summary>
+        /// A timer can't wait longer than about 24 days, so a longer countdown ticks once a day
+        /// until this time.
+        /// </summary>
+        private static readonly TimeSpan MaxTimerInterval = TimeSpan.FromDays(1);
+
+        private DateTime _expireAt;
+
         [JsonProperty("email")]
         public string Email { get; set; }
 
@@ -71,13 +79,21 @@ namespace BelsaLor.Api.Was.Model
 
             // DispatcherTimer ticks on the dispatcher of the thread that runs this code, so the
             // property must be set on a thread with a running dispatcher.
-            this._expireTimer = new DispatcherTimer { Interval = time };
+            this._expireAt = DateTime.UtcNow + time;
+            this._expireTimer = new DispatcherTimer { Interval = time < MaxTimerInterval ? time : MaxTimerInterval };
             this._expireTimer.Tick += this.ExpireTimerOnTick;
             this._expireTimer.Start();
         }
 
         private void ExpireTimerOnTick(object sender, EventArgs eventArgs)
         {
+            var left = this._expireAt - DateTime.UtcNow;
+            if (left > TimeSpan.Zero)
+            {
+                this._expireTimer.Interval = left < MaxTimerInterval ? left : MaxTimerInterval;
+                return;
+            }
+
             this.IsExpired = true;
             // Stopped after the first tick, so the timer fires only once.
             this._expireTimer.Stop();
