@@ -1,9 +1,15 @@
 // Stand-in for Codeplex.OAuth (ReactiveOAuth), which no registry serves: only what the Evernote
 // sign-in calls. Sign-in is an outside service and is not rebuilt: a request token is made up, and
-// the verifier the sign-in page returns is taken as the access token.
+// the verifier the sign-in page returns is taken as the access token. Its extra data (note store,
+// web API prefix, user id) is asked of the Evernote stand-in's user store at the token URL's host,
+// which refuses a token with no folder; it expires a year from now.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using Evernote.EDAM.UserStore;
+using Thrift.Protocol;
+using Thrift.Transport;
 
 namespace Codeplex.OAuth
 {
@@ -74,9 +80,19 @@ namespace Codeplex.OAuth
 
         public IObservable<TokenResponse<AccessToken>> GetAccessToken(string accessTokenUrl, RequestToken requestToken, string verifier)
         {
-            var extra = new[] { "edam_userId=1", "edam_expires=" + DateTimeOffset.UtcNow.AddYears(1).ToUnixTimeMilliseconds() }
-                .Select(p => p.Split('=')).ToLookup(p => p[0], p => p[1]);
-            return Observable.Return(new TokenResponse<AccessToken>(new AccessToken(verifier, ""), extra));
+            return Observable.Start(() =>
+            {
+                var userStore = new UserStore.Client(new TBinaryProtocol(new THttpClient(new Uri(accessTokenUrl))));
+                var noteStoreUrl = userStore.getNoteStoreUrl(verifier);
+                var extra = new Dictionary<string, string>
+                {
+                    ["edam_noteStoreUrl"] = noteStoreUrl,
+                    ["edam_webApiUrlPrefix"] = noteStoreUrl.Substring(0, noteStoreUrl.LastIndexOf('/') + 1),
+                    ["edam_userId"] = userStore.getUser(verifier).Id.ToString(),
+                    ["edam_expires"] = DateTimeOffset.UtcNow.AddYears(1).ToUnixTimeMilliseconds().ToString(),
+                }.ToLookup(p => p.Key, p => Uri.EscapeDataString(p.Value));
+                return new TokenResponse<AccessToken>(new AccessToken(verifier, ""), extra);
+            });
         }
     }
 }

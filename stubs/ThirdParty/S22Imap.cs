@@ -1,8 +1,10 @@
 // Stand-in for S22.Imap, which no registry serves: only what the client calls. The IMAP server is a
 // folder: IMAP_STANDIN_ROOT/<host>/<user>/ holds the account's password in a file "password" and
-// its messages as <uid>.eml. A wrong user or password raises InvalidCredentialsException.
+// its messages as <uid>.eml, each with its attachments, in name order, as the files of a folder
+// <uid>.attachments beside it. A wrong user or password raises InvalidCredentialsException.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Mail;
 using System.Net.Mime;
 
@@ -32,7 +34,7 @@ namespace S22.Imap
                 throw new InvalidCredentialsException("The server rejected the supplied credentials.");
         }
 
-        /// <summary>The message of that uid, read from its .eml: its headers and a plain body.</summary>
+        /// <summary>The message of that uid, read from its .eml: its headers, a plain body and its attachments.</summary>
         public MailMessage GetMessage(uint uid, bool seen = true)
         {
             var file = Path.Combine(_mailbox, uid + ".eml");
@@ -59,6 +61,10 @@ namespace S22.Imap
                 }
             }
             message.Body = string.Join("\r\n", lines, Math.Min(i + 1, lines.Length), Math.Max(0, lines.Length - i - 1));
+            var attachments = Path.Combine(_mailbox, uid + ".attachments");
+            if (Directory.Exists(attachments))
+                foreach (var path in Directory.GetFiles(attachments).OrderBy(p => p, StringComparer.Ordinal))
+                    message.Attachments.Add(new Attachment(new MemoryStream(File.ReadAllBytes(path)), Path.GetFileName(path)));
             return message;
         }
 

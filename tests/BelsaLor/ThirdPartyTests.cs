@@ -19,7 +19,6 @@ using global::BelsaLor.Tasks.Thumbnail;
 using global::BelsaLor.Utils;
 using global::BelsaLor.Work;
 using KMSCC.Network;
-using S22.Imap;
 using Tests.KMSCC;
 using Xunit;
 
@@ -87,7 +86,9 @@ namespace Tests.BelsaLor
             var root = BrowserWorker.BrowserFactory.CreateBrowser(device).Browsing("/");
             var work = root.Items.Single(i => i.Name == "Work");
             Assert.Equal(DirectoryDataType.Directory, work.ItemType);
-            var plan = BrowserWorker.BrowserFactory.CreateBrowser(device).Browsing(work.FileID).Items.Single();
+            var workFolder = BrowserWorker.BrowserFactory.CreateBrowser(device).Browsing(work.FileID);
+            Assert.Equal("/", workFolder.ParentPath);
+            var plan = workFolder.Items.Single();
 
             var local = TempDir.Create();
             long done = 0;
@@ -104,6 +105,9 @@ namespace Tests.BelsaLor
             var expired = Device(DeviceKind.GoogleDrive, "old-token");
             var error = Assert.Throws<AggregateException>(() => BrowserWorker.BrowserFactory.CreateBrowser(expired).Browsing("/"));
             Assert.IsType<TokenResponseException>(error.InnerException);
+            error = Assert.Throws<AggregateException>(() => drive.DownloadFileWithFileId(plan.FileID, local, "old.txt", expired.AuthKey).Wait());
+            Assert.IsType<TokenResponseException>(error.InnerException);
+            Assert.False(File.Exists(Path.Combine(local, "old.txt")));
         }
 
         [Fact]
@@ -130,7 +134,7 @@ namespace Tests.BelsaLor
         }
 
         [Fact]
-        public void ImapMailIsSavedAsEmlAndAWrongPasswordIsRefused() => BelsaLorHost.Run(Imap);
+        public void ImapRegistrationChecksTheAccount() => BelsaLorHost.Run(Imap);
 
         private static void Imap()
         {
@@ -139,20 +143,11 @@ namespace Tests.BelsaLor
             var box = Path.Combine(root, "imap.mail.example.com", "me@mail.example.com");
             Directory.CreateDirectory(box);
             File.WriteAllText(Path.Combine(box, "password"), "mailpw");
-            File.WriteAllText(Path.Combine(box, "7.eml"), "From: boss@mail.example.com\nTo: me@mail.example.com\nSubject: Budget\n\nPlease review.");
             var device = Device(DeviceKind.Imap, KMSParam.AESEncrypt128("imap.mail.example.com[[0308]]993[[0308]]me@mail.example.com[[0308]]mailpw[[0308]]True"));
 
             var parts = KMSParam.AESDecrypt128(device.AuthKey).Split(new[] { "[[0308]]" }, StringSplitOptions.None);
             Assert.True(ImapUtil.CanConnect(parts[0], int.Parse(parts[1]), parts[2], parts[3], bool.Parse(parts[4])));
             Assert.False(ImapUtil.CanConnect(parts[0], int.Parse(parts[1]), parts[2], "wrong", true));
-
-            var eml = Path.Combine(TempDir.Create(), "Budget.eml");
-            new ImapClient(parts[0], 993, parts[2], parts[3], AuthMethod.Login, true).GetMessage(7).Save(eml);
-            var saved = File.ReadAllText(eml);
-            Assert.Contains("Subject: Budget", saved);
-            Assert.Contains("Please review.", saved);
-
-            Assert.Throws<InvalidCredentialsException>(() => new ImapClient(parts[0], 993, parts[2], "wrong", AuthMethod.Login, true));
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using S22.Imap;
 
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
+using Google.Apis.Drive.v2;
 
 using DropNet;
 using DropNet.Exceptions;
