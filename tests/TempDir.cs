@@ -16,6 +16,19 @@ namespace Tests
             return dir;
         }
 
+        private static readonly Lazy<string> ApplicationData = new Lazy<string>(() =>
+        {
+            var folder = Create();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            return folder;
+        });
+
+        /// <summary>
+        /// Points this process's application-data folder (Mono's is XDG_CONFIG_HOME) at a new folder,
+        /// so that the session and settings the programs keep there leave the user's own alone.
+        /// </summary>
+        public static void IsolateApplicationData() => _ = ApplicationData.Value;
+
         /// <summary>A file beside the test assembly, such as a program built with it.</summary>
         public static string Bin(string name) => Path.Combine(Path.GetDirectoryName(typeof(TempDir).Assembly.Location), name);
 

@@ -25,7 +25,8 @@ namespace FileWatcher
         public static void Setup(string datFolder)
         {
             // datFolder is not checked, so an empty value makes this path relative.
-            cachePath = Path.Combine(datFolder, "cache", "files") + Path.DirectorySeparatorChar;
+            char sep = Path.DirectorySeparatorChar;
+            cachePath = datFolder + sep + "cache" + sep + "files" + sep;
             Directory.CreateDirectory(cachePath);
             // Clears the previous run's lists, because numbering restarts at 0.
             CleanFolder();

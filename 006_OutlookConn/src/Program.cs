@@ -9,7 +9,8 @@ namespace OutlookConn
     {
         /// <summary>
         /// OutlookConn.exe &lt;export method&gt; [its arguments...]: calls that public export of
-        /// OutlookApi; exits 1 on a failure, 2 on an unknown command word.
+        /// OutlookApi; exits 1 on a failure, 2 on an unknown command word or a wrong number of
+        /// arguments.
         /// </summary>
         public static int Main(string[] args)
         {

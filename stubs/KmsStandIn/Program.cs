@@ -97,7 +97,7 @@ namespace KmsStandIn
                     {
                         list.Clear();
                         list.Enqueue(new KMSParam(list, e.ErrorCode));
-                        list.Enqueue(new KMSParam(list, e.Message, true));
+                        list.Enqueue(new KMSParam(list, e.ErrorMessage, true));
                         list.Send(KMSOpcode.KMS_OPCODE_ERROR);
                     }
                     if (opCode == KMSOpcode.KMS_OPCODE_KIS_KILL)

@@ -1,3 +1,4 @@
+// Stand-in for the desktop agent (see Program.cs): its answers to the client's XML transactions.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

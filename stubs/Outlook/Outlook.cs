@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Outlook
             var root = Environment.GetEnvironmentVariable("OUTLOOK_MAILBOX");
             if (type != "MAPI" || string.IsNullOrEmpty(root) || !Directory.Exists(root))
                 throw new COMException("No mailbox: set OUTLOOK_MAILBOX to a mailbox folder");
-            return new NameSpace(Path.GetFullPath(root));
+            return new NameSpace(Path.GetFullPath(root).TrimEnd('/'));
         }
     }
 

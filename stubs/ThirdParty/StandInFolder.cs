@@ -1,3 +1,5 @@
+// Part of the stand-ins for the client's outside libraries: where each keeps a service's data, and
+// the thumbnails they make of its images.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

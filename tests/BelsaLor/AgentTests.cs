@@ -21,9 +21,7 @@ namespace Tests.BelsaLor
         /// <summary>Signs in, starts an agent serving a folder of documents, an image and a subfolder, and registers it as this account's PC.</summary>
         private static KmsStandInProcess StartAgent(out DeviceInfoData device, bool throughRelay = false)
         {
-            var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
-            WasApi.Instance.Registration(email, "secret1", "US", "en");
-            CommonWork.Login(email, "secret1");
+            BelsaLorHost.SignIn();
 
             var agent = throughRelay ? null : new KmsStandInProcess(key: "agent-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             var folder = throughRelay ? (string)AppDomain.CurrentDomain.GetData("routerFolder") : agent.Folder;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using global::BelsaLor.Api.Was;
+using global::BelsaLor.Work;
 using Tests.KMSCC;
 
 namespace Tests.BelsaLor
@@ -20,6 +22,7 @@ namespace Tests.BelsaLor
 
         private static AppDomain Create()
         {
+            TempDir.IsolateApplicationData();
             Was = new WasStandInProcess("--version 1.2.3 --maintenance true --message Maintenance_tonight");
             Router = new KmsStandInProcess(user: null);
             AppDomain.CurrentDomain.ProcessExit += (s, e) =>
@@ -35,6 +38,15 @@ namespace Tests.BelsaLor
             domain.SetData("router", Router.Port);
             domain.SetData("routerFolder", Router.Folder);
             return domain;
+        }
+
+        /// <summary>A new account, signed in as the sign-in window does; returns its email.</summary>
+        public static string SignIn()
+        {
+            var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
+            WasApi.Instance.Registration(email, "secret1", "US", "en");
+            CommonWork.Login(email, "secret1");
+            return email;
         }
 
         /// <summary>Runs a static test body in the client's domain; a failure there fails the test here.</summary>

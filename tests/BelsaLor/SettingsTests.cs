@@ -12,21 +12,12 @@ namespace Tests.BelsaLor
     /// <summary>What the settings window's tabs and dialogs do, against the WAS and KMS stand-ins.</summary>
     public class SettingsTests
     {
-        /// <summary>A new signed-in account.</summary>
-        private static string SignIn()
-        {
-            var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
-            WasApi.Instance.Registration(email, "secret1", "US", "en");
-            CommonWork.Login(email, "secret1");
-            return email;
-        }
-
         [Fact]
         public void DeviceListComesWithTheRelayFromTheRouter() => BelsaLorHost.Run(DeviceList);
 
         private static void DeviceList()
         {
-            SignIn();
+            BelsaLorHost.SignIn();
             CommonWork.RefreshAccountInfo();
             Assert.Equal(CommonWork.StartStep.Indexing, GetStartStepAfterRefresh());
             CommonWork.RegistCurrentDevice();
@@ -47,7 +38,7 @@ namespace Tests.BelsaLor
 
         private static void DeviceLimit()
         {
-            SignIn();
+            BelsaLorHost.SignIn();
             CommonWork.RefreshAccountInfo();
             WasApi.Instance.DeviceRegist("pc-a", "a", DeviceKind.Windows, "pc-a", "", "");
             WasApi.Instance.DeviceRegist("pc-b", "b", DeviceKind.Windows, "pc-b", "", "");
@@ -64,7 +55,7 @@ namespace Tests.BelsaLor
 
         private static void CloudDevice()
         {
-            SignIn();
+            BelsaLorHost.SignIn();
             WasApi.Instance.DeviceRegist("drop-1", "Dropbox", DeviceKind.Dropbox, SharedData.Instance.CurrentDeviceKey, "token-1", "drop-1");
             var device = WasApi.Instance.DeviceProfile("drop-1");
             Assert.Equal(DeviceKind.Dropbox, device.DeviceKind);
@@ -79,7 +70,7 @@ namespace Tests.BelsaLor
 
         private static void Premium()
         {
-            SignIn();
+            BelsaLorHost.SignIn();
             Assert.True(WasApi.Instance.AccountProfile().IsExpired);
             Assert.Equal(3001, Assert.Throws<WasApiException>(() => WasApi.Instance.Payment(PaymentType.Coupon, "coupon-1", 0, "coupon")).ErrorCode);
             Assert.True(WasApi.Instance.AccountProfile().IsExpired);
@@ -99,7 +90,7 @@ namespace Tests.BelsaLor
 
         private static void PasswordChange()
         {
-            var email = SignIn();
+            var email = BelsaLorHost.SignIn();
             Assert.Equal(1005, Assert.Throws<WasApiException>(() => WasApi.Instance.UpdatePassword("wrong1", "secret2")).ErrorCode);
             WasApi.Instance.UpdatePassword("secret1", "secret2");
             Assert.Equal(email, WasApi.Instance.Login(email, "secret2", "dev").Email);
@@ -110,7 +101,7 @@ namespace Tests.BelsaLor
 
         private static void Announcements()
         {
-            SignIn();
+            BelsaLorHost.SignIn();
             WasApi.Instance.AnnouncePost("notice", AnnouncePlatform.WinX86, "Windows notice", "body", "", "en");
             WasApi.Instance.AnnouncePost("notice", AnnouncePlatform.Android, "Android notice", "body", "", "en");
             var list = WasApi.Instance.GetAnnounceList(AnnouncePlatform.WinX86, "en", 0, 20);
@@ -123,7 +114,7 @@ namespace Tests.BelsaLor
 
         private static void AccountDrop()
         {
-            var email = SignIn();
+            var email = BelsaLorHost.SignIn();
             Assert.Equal(1005, Assert.Throws<WasApiException>(() => WasApi.Instance.AccountDrop("wrong1")).ErrorCode);
             WasApi.Instance.AccountDrop("secret1");
             Assert.Equal(1003, Assert.Throws<WasApiException>(() => WasApi.Instance.Login(email, "secret1", "dev")).ErrorCode);

@@ -6,7 +6,6 @@ using global::BelsaLor.Enums;
 using global::BelsaLor.Env;
 using global::BelsaLor.Exceptions;
 using global::BelsaLor.Work;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Tests.BelsaLor
@@ -21,7 +20,8 @@ namespace Tests.BelsaLor
 
         private static void SystemCheck()
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\BelsaLor"))
+            using (new SavedRegistry())
+            using (var key = SavedRegistry.BelsaLorKey())
             {
                 key.SetValue("Version", "1.2.1");
                 var info = CommonWork.GetCheckSystem();
@@ -84,9 +84,7 @@ namespace Tests.BelsaLor
 
         private static void Logout()
         {
-            var email = NewEmail();
-            WasApi.Instance.Registration(email, "secret1", "US", "en");
-            CommonWork.Login(email, "secret1");
+            BelsaLorHost.SignIn();
             WasApi.Instance.Logout();
             Assert.Equal(1202, Assert.Throws<WasApiException>(() => WasApi.Instance.AccountProfile()).ErrorCode);
         }

@@ -30,9 +30,7 @@ namespace Tests.BelsaLor
         /// <summary>Signs in and registers a device of that kind with its auth key; returns it as the WAS lists it.</summary>
         private static DeviceInfoData Device(DeviceKind kind, string authKey)
         {
-            var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
-            WasApi.Instance.Registration(email, "secret1", "US", "en");
-            CommonWork.Login(email, "secret1");
+            BelsaLorHost.SignIn();
             CommonWork.RefreshAccountInfo();
             var key = kind + "-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             WasApi.Instance.DeviceRegist(key, kind.ToString(), kind, SharedData.Instance.CurrentDeviceKey, authKey, key);
@@ -164,9 +162,7 @@ namespace Tests.BelsaLor
             using (var phone = new KmsStandInProcess(key: PhoneKey))
             {
                 File.WriteAllText(Path.Combine(phone.Folder, "IMG_0001.txt"), "from the phone");
-                var email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example.com";
-                WasApi.Instance.Registration(email, "secret1", "US", "en");
-                CommonWork.Login(email, "secret1");
+                BelsaLorHost.SignIn();
                 WasStandInProcess.PostTo((string)AppDomain.CurrentDomain.GetData("was"), "device/register", SharedData.Instance.ApiKey,
                     "device_key", phone.HostKey, "device_name", "phone", "device_kind", "11", "host_key", phone.HostKey,
                     "device_local_ip", "127.0.0.1", "device_local_port", phone.Port.ToString());

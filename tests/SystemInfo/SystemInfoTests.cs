@@ -2,18 +2,19 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Microsoft.Win32;
 using SystemInfo;
 using Xunit;
 
 namespace Tests.SystemInfo
 {
-    public class SystemInfoTests
+    public class SystemInfoTests : IDisposable
     {
+        private readonly SavedRegistry _registry = new SavedRegistry();
+
+        public void Dispose() => _registry.Dispose();
+
         private static int Run(string arg) =>
             AppDomain.CurrentDomain.ExecuteAssembly(typeof(InfoKind).Assembly.Location, new[] { arg });
-
-        private static RegistryKey BelsaLorKey() => Registry.CurrentUser.CreateSubKey(@"Software\BelsaLor");
 
         [Fact]
         public void MemAnswersTheShareOfMemoryInUse()
@@ -33,24 +34,24 @@ namespace Tests.SystemInfo
         public void AgentKillEndsTheStoredJavaProcessAndForgetsIt()
         {
             var java = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
-            using (var key = BelsaLorKey()) key.SetValue("JavaProcess", java.Id);
+            using (var key = SavedRegistry.BelsaLorKey()) key.SetValue("JavaProcess", java.Id);
 
             Assert.Equal(1, Run("AgentKill"));
 
             Assert.True(java.WaitForExit(5000));
-            using (var key = BelsaLorKey()) Assert.Null(key.GetValue("JavaProcess"));
+            using (var key = SavedRegistry.BelsaLorKey()) Assert.Null(key.GetValue("JavaProcess"));
         }
 
         [Fact]
         public void LocalKeyIsWrittenOnceAndKept()
         {
-            using (var key = BelsaLorKey()) key.DeleteValue("LocalKey", false);
+            using (var key = SavedRegistry.BelsaLorKey()) key.DeleteValue("LocalKey", false);
             Assert.Equal(0, Run("LocalKey"));
             string first;
-            using (var key = BelsaLorKey()) first = (string)key.GetValue("LocalKey");
+            using (var key = SavedRegistry.BelsaLorKey()) first = (string)key.GetValue("LocalKey");
             Assert.True(Guid.TryParse(first, out _));
             Assert.Equal(0, Run("LocalKey"));
-            using (var key = BelsaLorKey()) Assert.Equal(first, key.GetValue("LocalKey"));
+            using (var key = SavedRegistry.BelsaLorKey()) Assert.Equal(first, key.GetValue("LocalKey"));
         }
 
         [Fact]

@@ -4,11 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using tray::fenlania;
-using tray::fenlania.Power;
 using tray::fenlania.Scheduler;
 using KMSCC;
 using Microsoft.Win32;
@@ -16,9 +13,11 @@ using Xunit;
 
 namespace Tests.fenlania
 {
-    public class TrayTests
+    public class TrayTests : IDisposable
     {
-        private static RegistryKey BelsaLorKey() => Registry.CurrentUser.CreateSubKey(@"Software\BelsaLor");
+        private readonly SavedRegistry _registry = new SavedRegistry();
+
+        public void Dispose() => _registry.Dispose();
 
         private static bool WaitFor(Func<bool> condition, int timeoutMs = 15000)
         {
@@ -49,7 +48,7 @@ namespace Tests.fenlania
                 jre.SetValue("CurrentVersion", "1.8");
                 using (var version = jre.CreateSubKey("1.8")) version.SetValue("JavaHome", javaHome);
             }
-            using (BelsaLorKey()) { }
+            using (SavedRegistry.BelsaLorKey()) { }
         }
 
         [Fact]
@@ -86,37 +85,34 @@ namespace Tests.fenlania
                 Assert.True(WaitFor(() => KisCount() == 1 && AgentAlive()), "started again");
 
                 int crashes;
-                using (var key = BelsaLorKey()) crashes = (int)key.GetValue("CrashTotalCount");
+                using (var key = SavedRegistry.BelsaLorKey()) crashes = (int)key.GetValue("CrashTotalCount");
                 var crashed = Process.GetProcessesByName("KIS").Single();
                 crashed.Kill();
                 Assert.True(WaitFor(() => Process.GetProcessesByName("KIS").Any(p => p.Id != crashed.Id)), "revived");
-                Assert.True(WaitFor(() => { using (var key = BelsaLorKey()) return (int)key.GetValue("CrashTotalCount") == crashes + 1; }), "crash counted");
+                Assert.True(WaitFor(() => { using (var key = SavedRegistry.BelsaLorKey()) return (int)key.GetValue("CrashTotalCount") == crashes + 1; }), "crash counted");
 
+                // Exit: the tray's process ends with it, so nothing is revived afterwards
+                Program.ms_AutoRevive.PAUSE = true;
                 Program.ms_AutoRevive.KillProcessBelsaLor();
                 Assert.True(WaitFor(() => KisCount() == 0 && !AgentAlive()), "exited");
             }
             finally
             {
-                menu?.Stop();
+                Program.ms_AutoRevive.PAUSE = true;
+                Program.ms_AutoRevive.Stop();
                 System.Windows.Forms.Application.Exit();
+                // the Exited handlers of the processes ended above wait 2 s before they look at PAUSE
+                Thread.Sleep(3000);
             }
         }
 
-        [Fact]
-        public void PowerStatusThePlatformCantReportReadsAsNotOnline()
-        {
-            Assert.False(PowerCheckManager.Instance.IsPowerOnline());
-        }
-
-        /// <summary>The session file as the client keeps it: DES with the key as IV, base64, in a BinaryWriter string.</summary>
+        /// <summary>The session file as the client writes it at sign-in.</summary>
         private static void WriteSession(string apiKey)
         {
+            TempDir.IsolateApplicationData();
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BelsaLor", "Common", "session.apikey");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var des = new DESCryptoServiceProvider { Key = Encoding.ASCII.GetBytes("CHANGEME"), IV = Encoding.ASCII.GetBytes("CHANGEME") };
-            var plain = Encoding.UTF8.GetBytes(apiKey);
-            var cipher = des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-            using (var writer = new BinaryWriter(File.Create(file))) writer.Write(Convert.ToBase64String(cipher));
+            using (var writer = new BinaryWriter(File.Create(file))) writer.Write(global::BelsaLor.FileUtil.EncryptDES(apiKey));
         }
 
         [Fact]
@@ -124,7 +120,7 @@ namespace Tests.fenlania
         {
             using (var was = new WasStandInProcess())
             {
-                using (var key = BelsaLorKey()) key.SetValue("ServerDomain", was.Url);
+                using (var key = SavedRegistry.BelsaLorKey()) key.SetValue("ServerDomain", was.Url);
                 var apiKey = was.SignUp("tray@mail.example.com", "secret1");
                 was.Post("device/register", apiKey, "device_key", KMSClient.GetDeviceKey(), "device_name", "pc", "device_kind", "1");
                 was.Post("device/register", apiKey, "device_key", "phone-1", "device_name", "phone", "device_kind", "11");

@@ -11,7 +11,7 @@ using KMSCC;
 namespace fenlania.Scheduler
 {
     /// <summary>
-    /// Once a day: asks the WAS whether this PC is a registered device. If it is, the tray shows
+    /// At start and once a day: asks the WAS whether this PC is a registered device. If it is, the tray shows
     /// how many mobile devices the account holds and each mobile device is pushed how many PCs it
     /// holds; if it is not, or no one is signed in, the tray suggests signing up.
     /// </summary>
@@ -23,7 +23,7 @@ namespace fenlania.Scheduler
 
         public static NotificationScheduler Instance => _instance ?? (_instance = new NotificationScheduler());
 
-        private NotificationScheduler() : base(ScheduleInterval, false)
+        private NotificationScheduler() : base(ScheduleInterval, true)
         {
         }
 
