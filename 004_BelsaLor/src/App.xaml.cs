@@ -34,7 +34,8 @@ namespace BelsaLor
 
             InitLoginSession();
 
-            // Message boxes above close before any other window opens; from here on the last window closed ends the program.
+            // The message boxes above close before any other window opens (App.xaml starts with an
+            // explicit shutdown); from here on, closing the last window ends the program.
             ShutdownMode = ShutdownMode.OnLastWindowClose;
             if (SharedData.Instance.ApiKey == null)
             {
