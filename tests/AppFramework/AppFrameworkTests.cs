@@ -151,7 +151,7 @@ namespace Tests.AppFramework
         }
 
         [Fact]
-        public void AbortableWorkerEndsAsCancelled()
+        public void AbortableWorkerEndsAsCancelledAndLeavesItsThreadOnceDone()
         {
             var worker = new AbortableBackgroundWorker();
             var started = new ManualResetEvent(false);
@@ -164,6 +164,24 @@ namespace Tests.AppFramework
             worker.Abort();
             Assert.True(completed.WaitOne(5000));
             Assert.True(result.Cancelled);
+
+            // once the work is done, its pool thread goes on to other work, here the completion
+            var survived = false;
+            completed.Reset();
+            var done = new AbortableBackgroundWorker();
+            done.RunWorkerCompleted += (s, e) => { done.Abort(); survived = true; completed.Set(); };
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            done.RunWorkerAsync();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            Assert.True(completed.WaitOne(5000));
+            Assert.True(survived);
+        }
+
+        /// <summary>Runs what is posted at once, on the posting thread.</summary>
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => d(state);
         }
 
         [Fact]
@@ -176,6 +194,11 @@ namespace Tests.AppFramework
             Assert.Equal(1577836800d, DateUtil.DateTimeToLong(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
             Assert.True(ValidationUtil.IsValidEmail("a.b@mail.example.com"));
             Assert.False(ValidationUtil.IsValidEmail("a..b@mail"));
+            Assert.True(ValidationUtil.IsValidPassword("abc_123"));
+            Assert.False(ValidationUtil.IsValidPassword("abc 123!"));
+            var stripped = System.Threading.Tasks.Task.Run(() => StringUtil.DeleteHtml("<p>text</p> <" + new string('a', 40)));
+            Assert.True(stripped.Wait(5000));
+            Assert.Equal("text <" + new string('a', 40), stripped.Result);
 
             var folder = Path.Combine(TempDir.Create(), "made");
             Assert.True(FolderUtil.CreateFolderIfNotExist(folder));

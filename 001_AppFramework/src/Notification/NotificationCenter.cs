@@ -32,9 +32,11 @@ namespace AppFramework.Notification
 
         public void PostNotification(object sender, object userData)
         {
-            for (var i = 0; i < ObserverList.Count; i++)
+            // A copy, so that an observer may remove itself while it is notified.
+            var observers = ObserverList.ToArray();
+            for (var i = 0; i < observers.Length; i++)
             {
-                var observer = ObserverList[i];
+                var observer = observers[i];
                 observer?.OnNotificationReceived(_notificationName, sender, userData);
             }
         }

@@ -19,6 +19,11 @@ namespace AppFramework.Task
                 e.Cancel = true; //We must set Cancel property to true!
                 Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
+            finally
+            {
+                // The pool thread goes on to other work, which Abort must not reach.
+                _workerThread = null;
+            }
         }
 
 
@@ -29,7 +34,8 @@ namespace AppFramework.Task
                 return;
             }
 
-            _workerThread.Abort();
+            // The work may have ended since the check above.
+            _workerThread?.Abort();
             _workerThread = null;
         }
     }

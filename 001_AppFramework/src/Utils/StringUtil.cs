@@ -7,7 +7,7 @@ namespace AppFramework.Utils
 	{
 		public static string DeleteHtml( string pHtml )
 		{
-			var r = new Regex( @"\<(\/?)(\w+)*([^<>]*)>" );
+			var r = new Regex( @"\<(\/?)(\w*)([^<>]*)>" );
 			return r.Replace( pHtml, string.Empty ).Trim();
 		}
 

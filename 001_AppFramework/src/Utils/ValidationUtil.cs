@@ -15,8 +15,8 @@ namespace AppFramework.Utils
 
 		public static bool IsValidPassword( string password )
 		{
-			// Any single letter, digit or underscore anywhere in the input makes this return true.
-			return ( Regex.IsMatch( password, @"\w" ) );
+			// Only letters, digits and underscores, from the first character to the last.
+			return ( Regex.IsMatch( password, @"^\w+$" ) );
 		}
 	}
 }

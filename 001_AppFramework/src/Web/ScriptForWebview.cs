@@ -68,10 +68,10 @@ namespace AppFramework.Web
 		private void WorkerOnDoWork( object sender, DoWorkEventArgs e )
 		{
 			T requestData = (T)e.Argument;
-			var callBackData = OnRequest( requestData );
-			// A JSON body of "null" deserializes to null, which leaves no result to deliver.
+			// A JSON body of "null" deserializes to null, which leaves nothing to request or deliver.
 			if ( requestData == null )
 				return;
+			var callBackData = OnRequest( requestData );
 
 			// The returned string is carried back in Tag so the callback gets both the request and
 			// its result.
@@ -89,7 +89,8 @@ namespace AppFramework.Web
 			}
 
 			T requestData = (T)e.Result;
-			OnResponseCallback( requestData );
+			if ( requestData != null )
+				OnResponseCallback( requestData );
 		}
 
 		protected abstract string OnRequest( T requestData );

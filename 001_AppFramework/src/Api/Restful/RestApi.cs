@@ -35,7 +35,13 @@ namespace AppFramework.Api.Restful
         public virtual Task<IRestResponse> CallApiAsync(IRestRequest request)
         {
             var tcs = new TaskCompletionSource<IRestResponse>();
-            _client.ExecuteAsync(request, tcs.SetResult);
+            _client.ExecuteAsync(request, response =>
+            {
+                if (response.StatusCode != HttpStatusCode.OK)
+                    tcs.SetException(response.ErrorException ?? new WebException($"{(int)response.StatusCode} {response.StatusDescription}"));
+                else
+                    tcs.SetResult(response);
+            });
             return tcs.Task;
         }
 

@@ -91,7 +91,7 @@ namespace AppFramework.Database.Mdb
             }
 
             var catalog = Activator.CreateInstance(adoXType);
-            catalog.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, catalog, new object[] { "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + connectionString + ";" });
+            catalog.GetType().InvokeMember("Create", BindingFlags.InvokeMethod, null, catalog, new object[] { connectionString });
             Marshal.ReleaseComObject(catalog);
         }
 

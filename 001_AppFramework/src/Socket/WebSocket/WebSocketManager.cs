@@ -39,13 +39,16 @@ namespace AppFramework.Socket.WebSocket
 		  , SuperSocket.ClientEngine.ErrorEventArgs errorEventArgs );
 
 		/// <summary>
-		/// Every close reopens with a new socket and the same URL until Dispose turns reconnecting
-		/// off.
+		/// Every close disposes the socket and reopens with a new one and the same URL until Dispose
+		/// turns reconnecting off.
 		/// </summary>
 		protected virtual void WebSocketOnClosed( object sender, EventArgs eventArgs )
 		{
 			if ( IsReconnect )
+			{
+				_webSocket.Dispose();
 				OnInitWebSocket();
+			}
 		}
 
 		public void Dispose()
