@@ -150,6 +150,7 @@ namespace KMSCC
             catch (System.Exception e)
             {
                 Console.WriteLine(e.ToString());
+                m_tcpSocket?.Close();
                 return false;
             }
             m_bConnected = true;
@@ -218,6 +219,12 @@ namespace KMSCC
         /// </summary>
         public void KillTransaction()
         {
+            // Taken before the try block, as in CallTransaction, so the finally block releases
+            // exactly what was acquired.
+            if (this.m_enumConnectType == ConnectType.agentviarelay)
+            {
+                mutexDownload.WaitOne();
+            }
             try
             {
                 if (this.m_connect() == false)
@@ -234,8 +241,6 @@ namespace KMSCC
             }
             finally
             {
-                // Releases the relay mutex in relay mode, but this method never takes it, so the
-                // release is only valid if the same thread still holds it.
                 if (this.m_enumConnectType == ConnectType.agentviarelay)
                 {
                     mutexDownload.ReleaseMutex();

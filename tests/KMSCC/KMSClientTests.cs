@@ -108,10 +108,29 @@ namespace Tests.KMSCC
         }
 
         [Fact]
-        public void KillTransactionEndsTheAgent()
+        public void KillTransactionEndsTheAgentDirectAndThroughTheRelay()
         {
             new KMSClient("127.0.0.1", _agent.Port).KillTransaction();
             Assert.True(_agent.Process.WaitForExit(5000));
+            using (var relay = new KmsStandInProcess())
+            {
+                new KMSClient("127.0.0.1", relay.Port, KmsStandInProcess.User, KmsStandInProcess.Key).KillTransaction();
+                Assert.True(relay.Process.WaitForExit(5000));
+            }
+        }
+
+        [Fact]
+        public void LongsKeepTheirSignOnTheWire()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port))
+            using (var server = listener.AcceptTcpClient())
+            {
+                new KMSComm(client.Client, false).SendLong(-1);
+                Assert.Equal(-1, new KMSComm(server.Client, true).RecvLong());
+            }
+            listener.Stop();
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace KMSCC.Network
             if (this.Active)
             {
                 if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(2, "\t DP1");
-                Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, false);
+                Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
                 if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(2, "\t DP2");
             }
         }
@@ -103,7 +103,7 @@ namespace KMSCC.Network
 		{
 			// The high 32 bits are sent first, then the low 32 bits, which matches the order
 			// RecvLong reads them in.
-			SendInt( (int)((lValue / 4294967296L) & 0xFFFFFFFF) );
+			SendInt( (int)(lValue >> 32) );
 			SendInt( (int)(lValue & 0xFFFFFFFF) );
 		}
 
@@ -222,8 +222,8 @@ namespace KMSCC.Network
 				return ms_strAssignedDeviceKey;
 			try
 			{
-				RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
-				RegistryKey garvilia = rk.OpenSubKey("BelsaLor", true);
+				using RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
+				using RegistryKey garvilia = rk.OpenSubKey("BelsaLor", true);
 				if(garvilia!=null)
 				{
 					string strValue = (string) garvilia.GetValue("LocalKey");
@@ -284,7 +284,7 @@ namespace KMSCC.Network
 		/// </summary>
 		public static void m_wakeFunction(string MAC_ADDRESS)
 		{
-            WOLClass myWOLClass = new WOLClass();//Make UdpClient
+            using WOLClass myWOLClass = new WOLClass();//Make UdpClient
 			myWOLClass.Connect(new IPAddress(0xffffffff),0x2fff);//Sets the IP address and Port number for the remote host.
 			myWOLClass.SetClientToBrodcastMode();//Set Socket Broadcast
 
