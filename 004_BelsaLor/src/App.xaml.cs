@@ -211,7 +211,7 @@ namespace BelsaLor
             {
                 if (File.Exists(strKeyPath) == false) return;
 
-                using (BinaryReader fileBinaryReader = new BinaryReader(File.Open(strKeyPath, FileMode.Open)))
+                using (BinaryReader fileBinaryReader = new BinaryReader(File.Open(strKeyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     string strEncApiKey = fileBinaryReader.ReadString();
                     string strApiKey = FileUtil.DecryptDES(strEncApiKey);

@@ -79,7 +79,7 @@ namespace BelsaLor
             try
             {
                 // Reads a per-user list of Java process ids written as "pid;pid;...".
-                var keyNode = Registry.CurrentUser.OpenSubKey(@"Software\BelsaLor", true);
+                using var keyNode = Registry.CurrentUser.OpenSubKey(@"Software\BelsaLor", true);
                 if (keyNode == null)
                 {
                     return;

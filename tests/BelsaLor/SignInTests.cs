@@ -18,21 +18,26 @@ namespace Tests.BelsaLor
         [Fact]
         public void SystemCheckTellsTheUpdateAndTheMaintenance() => BelsaLorHost.Run(SystemCheck);
 
+        /// <summary>A key of its own each time: under Mono, closing one writable handle of a key ends the others.</summary>
+        private static void SetVersion(string version)
+        {
+            using (var key = SavedRegistry.BelsaLorKey()) key.SetValue("Version", version);
+        }
+
         private static void SystemCheck()
         {
             using (new SavedRegistry())
-            using (var key = SavedRegistry.BelsaLorKey())
             {
-                key.SetValue("Version", "1.2.1");
+                SetVersion("1.2.1");
                 var info = CommonWork.GetCheckSystem();
                 Assert.Equal(UpdateStatus.Needed, info.UpdateStatus);
                 Assert.True(info.Maintenance);
                 Assert.Equal("Maintenance_tonight", info.Message);
                 Assert.False(info.ExistDevice);
 
-                key.SetValue("Version", "1.1.9");
+                SetVersion("1.1.9");
                 Assert.Equal(UpdateStatus.Required, CommonWork.GetCheckSystem().UpdateStatus);
-                key.SetValue("Version", "1.2.3");
+                SetVersion("1.2.3");
                 Assert.Equal(UpdateStatus.None, CommonWork.GetCheckSystem().UpdateStatus);
             }
         }

@@ -85,7 +85,7 @@ namespace BelsaLor.Controls
         public static void ShowLoadingIndicator(DependencyObject dependencyObject, string msg = null)
         {
             //get the window
-            var win = (IndicatorWindow)Window.GetWindow(dependencyObject);
+            var win = Window.GetWindow(dependencyObject) as IndicatorWindow;
             //show the indicator
             if (win == null) return;
             win.ShowLoadingIndicator(msg);
@@ -99,7 +99,7 @@ namespace BelsaLor.Controls
         public static void HideLoadingIndicator(DependencyObject dependencyObject)
         {
             //get the window
-            var win = (IndicatorWindow)Window.GetWindow(dependencyObject);
+            var win = Window.GetWindow(dependencyObject) as IndicatorWindow;
             //hide the indicator
             if (win == null) return;
             win.HideIndicator();

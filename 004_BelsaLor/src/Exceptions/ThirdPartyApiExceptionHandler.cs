@@ -190,6 +190,11 @@ namespace BelsaLor.Exceptions
                 }).ObserveOn(dependencyObject).Subscribe((unit) =>
                 {
                     IndicatorWindow.HideLoadingIndicator(dependencyObject);
+                }, exception =>
+                {
+                    Utils.LogUtil.Error(Logger, exception.Message, exception);
+                    IndicatorWindow.HideLoadingIndicator(dependencyObject);
+                    MsgBox.ShowWasError(exception);
                 });
             };
 

@@ -63,8 +63,8 @@ namespace BelsaLor.Work
             {
                 // A missing key makes OpenSubKey return null, so GetValue throws. The catch turns
                 // that into a null return, which GetCheckSystem rejects.
-                string version = Convert.ToString(
-                    Registry.CurrentUser.OpenSubKey("Software\\BelsaLor").GetValue("Version"));
+                using var key = Registry.CurrentUser.OpenSubKey("Software\\BelsaLor");
+                string version = Convert.ToString(key.GetValue("Version"));
                 LogUtil.Info(Logger, "Registry Version : {0}", version);
 
                 return version;
@@ -140,7 +140,15 @@ namespace BelsaLor.Work
                 // is read here.
                 foreach (var info in SharedData.Instance.GetHostDeviceInfoDataList())
                 {
-                    Api.Agent.AgentHelper.PingTest(SharedData.Instance.AccountInfoData.Email, info, SharedData.Instance.RelayServerIp, SharedData.Instance.RelayServerPort);
+                    // A failed ping is logged and the other hosts are still pinged.
+                    try
+                    {
+                        Api.Agent.AgentHelper.PingTest(SharedData.Instance.AccountInfoData.Email, info, SharedData.Instance.RelayServerIp, SharedData.Instance.RelayServerPort);
+                    }
+                    catch (Exception e)
+                    {
+                        LogUtil.Error(Logger, e.Message, e);
+                    }
                 }
             });
 

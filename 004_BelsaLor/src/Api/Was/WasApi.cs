@@ -101,7 +101,7 @@ namespace BelsaLor.Api.Was
                 });
         }
 
-        [Rest(SectionAccount, "reset_password", true)]
+        [Rest(SectionAccount, "reset_password", false)]
         public void ResetPassword(string email)
         {
             CallApi(

@@ -174,12 +174,12 @@ namespace BelsaLor.Controls.Search
 
 			if (notificationName.Equals("changed_user_info"))
 			{
-				// Refreshes account info off the UI thread; the empty subscriber only starts the
-				// work and ignores the result and errors.
+				// Refreshes account info off the UI thread; the subscriber only starts the work and
+				// logs a failure.
 				var task = Observable.Start(CommonWork.RefreshAccountInfo);
 
 				task.ObserveOn(this)
-					.Subscribe(unit => { });
+					.Subscribe(unit => { }, exception => LogUtil.Error(Logger, exception.Message, exception));
 			}
 			else if (notificationName.Equals("toast_main"))
 			{
@@ -321,9 +321,9 @@ namespace BelsaLor.Controls.Search
 				// index sent is 0 instead of the pager's current page. 1000 and 10 are passed as
 				// given, and 10 is the page size the pager works with.
 				var data = new AgentApi(device).Search(SearchBox.SearchKeyword, device, SearchConditionControl.Range, SearchConditionControl.Sort, SearchConditionControl.StartDate, SearchConditionControl.EndDate, 1000, _resetFlag ? 0 : SearchPagingControl.CurrentPage, 10);            
-				// Only the first result set is used; if the agent returns none, data is null and
-				// OnSearchNext will fail on data.TotalCount.
-				return data.FirstOrDefault();
+				// Only the first result set is used; if the agent returns none, an empty one stands
+				// for it.
+				return data.FirstOrDefault() ?? new SearchResultData { Items = new List<SearchResultItemData>() };
 			});
 
 			// Results are handled back on this control's dispatcher so UI elements can be touched.
@@ -418,8 +418,7 @@ namespace BelsaLor.Controls.Search
 				return null;
 			}
 
-			// A null locale still fails on the Equals below; the exception is caught in
-			// InitBanner.
+			// A null locale gets the English image.
 			var locale = LocaleUtil.GetInstalledLocale(); // ko, en
 			if (locale != null)
 			{
@@ -427,7 +426,7 @@ namespace BelsaLor.Controls.Search
 			}
 
 			// Any locale other than Korean uses the English image.
-			sb.Append(locale.Equals("ko") ? "ko" : "en");
+			sb.Append("ko".Equals(locale) ? "ko" : "en");
 			sb.Append(".png");
 
 			return new BitmapImage(new Uri(sb.ToString(), UriKind.Relative));
@@ -436,7 +435,7 @@ namespace BelsaLor.Controls.Search
 		private string GetBannerUrl(string type)
 		{
 			// Any locale other than "ko" gets the English article.
-			var locale = LocaleUtil.GetInstalledLocale().ToLower(); // ko, en
+			var locale = LocaleUtil.GetInstalledLocale()?.ToLower() ?? "en"; // ko, en
 
 			if (type.Equals("phone"))
 			{

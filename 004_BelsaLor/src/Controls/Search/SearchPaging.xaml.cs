@@ -122,7 +122,7 @@ namespace BelsaLor.Controls.Search
 
             // Resets to page 0 when the current page is past the end, e.g. after TotalCount
             // shrinks. No PageChange event is raised for this reset.
-            if (this._currentPage > this._totalPage || isInit)
+            if (this._currentPage >= this._totalPage || isInit)
             {
                 this._currentPage = 0;
             }
@@ -194,9 +194,8 @@ namespace BelsaLor.Controls.Search
 
         public void LastPage()
         {
-            // With zero pages this sets -1. CalculatePage keeps it because -1 is not above the
-            // total, so the next block-start calculation runs with a negative index.
-            this.CurrentPage = this._totalPage - 1;
+            // With zero pages this stays on page 0.
+            this.CurrentPage = Math.Max(this._totalPage - 1, 0);
         }
 
         public void PrevPage()

@@ -169,8 +169,8 @@ namespace BelsaLor.Controls.Search {
 
                 var backgroundWorker = DownloadBackgroundWorker.DownloaderFactory.CreateDownloadBackgroundWorker(item.DeviceInfo);
 
-                // This handler has no Dispatcher.Invoke, unlike the one in DoDownload, so it shows
-                // the message box on whatever thread raises the event.
+                // The worker raises this from its own thread, so the message box is shown through
+                // the dispatcher, as in DoDownload.
                 backgroundWorker.CheckRelayDownload += (sender, args) => {
                     LogUtil.Info(Logger, "CheckRelayDownload");
 
@@ -179,7 +179,7 @@ namespace BelsaLor.Controls.Search {
                     var buttonList = new List<MsgBoxButtonData>();
                     buttonList.Add(new MsgBoxButtonData(Localize.s96_dialog_btn_download, MsgBoxButtonColor.Orange, MessageBoxResult.Yes));
                     buttonList.Add(new MsgBoxButtonData(Localize.s99_dialog_btn_cancel, MsgBoxButtonColor.Gray, MessageBoxResult.No));
-                    var msgBoxResult = MsgBox.Show(title, msg, null, buttonList);
+                    var msgBoxResult = Dispatcher.Invoke(() => MsgBox.Show(title, msg, null, buttonList));
                     return msgBoxResult == MessageBoxResult.Yes;
                 };
 

@@ -84,6 +84,11 @@ namespace BelsaLor.Tasks.Download
                     throw;
                 }
             }
+            finally
+            {
+                // The pool thread goes on to other work, which CancelDownload must not reach.
+                _workerThread = null;
+            }
         }
 
         protected override void OnProgressChanged(ProgressChangedEventArgs e)
@@ -197,7 +202,8 @@ namespace BelsaLor.Tasks.Download
             if (_workerThread == null || !_workerThread.IsAlive)
                 return;
 
-            _workerThread.Abort();
+            // The work may have ended since the check above.
+            _workerThread?.Abort();
             _workerThread = null;
         }
 

@@ -36,7 +36,7 @@ namespace BelsaLor.Tasks.Download
 
         private void DownloadAttachedFile(string downloadFileName)
         {
-            var imap = GetIMapClient();
+            using var imap = GetIMapClient();
             // The URL has the form "uid#index", where index is the 0-based position of the
             // attachment in the message.
             var urlData = DownloadWorkInfo.Url.Split('#');
@@ -65,7 +65,7 @@ namespace BelsaLor.Tasks.Download
 
         private void DownloadEmlFile(string downloadFileName)
         {
-            var imap = GetIMapClient();
+            using var imap = GetIMapClient();
             var message = imap.GetMessage(Convert.ToUInt32(DownloadWorkInfo.Url), true);
             var file = string.Format("{0}\\{1}", DownloadFolderPath, downloadFileName);
 

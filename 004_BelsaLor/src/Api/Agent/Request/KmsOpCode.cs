@@ -260,6 +260,8 @@ namespace BelsaLor.Api.Agent.Request
 
         }
 
+        private static XmlSerializer _serializer;
+
         public KmsRequest(string hostDeviceKey)
         {
             this.HostDeviceKey = hostDeviceKey;
@@ -306,8 +308,9 @@ namespace BelsaLor.Api.Agent.Request
             // The empty namespace mapping suppresses the default xsi/xsd declarations on the root.
             var ns = new System.Xml.Serialization.XmlSerializerNamespaces();
             ns.Add("", "");
-            // A new serializer is built per call because overrides vary by T.
-            var xs = new XmlSerializer(this.GetType(), this.GetOverrides());
+            // The overrides vary by T, so each T builds its serializer once and keeps it; every new
+            // serializer with overrides loads an assembly that is never unloaded.
+            var xs = _serializer ?? (_serializer = new XmlSerializer(this.GetType(), this.GetOverrides()));
             var sw = new Utf8StringWriter();
             xs.Serialize(sw, this, ns);
             return sw.ToString();

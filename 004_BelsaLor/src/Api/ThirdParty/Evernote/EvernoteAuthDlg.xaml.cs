@@ -42,7 +42,7 @@ namespace BelsaLor.Api.ThirdParty.Evernote
                 _requestToken = token;
                 var url = authorizer.BuildAuthorizeUrl(_baseUrl + "/OAuth.action", token);
                 WebBrowser.Dispatcher.Invoke((() => WebBrowser.Navigate(new Uri(url))));
-            });
+            }, exception => WebBrowser.Dispatcher.Invoke((() => { DialogResult = false; Close(); })));
         }
 
         private void WebBrowser_OnLoadCompleted(object sender, NavigationEventArgs e)
@@ -72,9 +72,9 @@ namespace BelsaLor.Api.ThirdParty.Evernote
                 try
                 {
                     data.AuthenticationToken = Uri.UnescapeDataString(res2.Token.Key);
-                    // A missing extra field throws KeyNotFoundException. The dialog still closes
-                    // with DialogResult true, and AuthToken is set only if that exception is
-                    // thrown after line 867.
+                    // A missing extra field throws KeyNotFoundException and a number that does not
+                    // parse FormatException; either closes the dialog with DialogResult false, and
+                    // AuthToken stays unset.
                     data.NoteStoreUrl = Uri.UnescapeDataString(res2.ExtraData["edam_noteStoreUrl"].First());
                     data.Expiration = long.Parse(res2.ExtraData["edam_expires"].First());
                     data.WebApiUrlPrefix = Uri.UnescapeDataString(res2.ExtraData["edam_webApiUrlPrefix"].First());
@@ -88,15 +88,15 @@ namespace BelsaLor.Api.ThirdParty.Evernote
                         Close();
                     }));
                 }
-                catch (KeyNotFoundException)
+                catch (Exception exception) when (exception is KeyNotFoundException || exception is FormatException)
                 {
                     WebBrowser.Dispatcher.Invoke((() =>
                     {
-                        DialogResult = true;
+                        DialogResult = false;
                         Close();
                     }));
                 }
-            });
+            }, exception => WebBrowser.Dispatcher.Invoke((() => { DialogResult = false; Close(); })));
         }
     }
 }

@@ -64,12 +64,18 @@ namespace BelsaLor.Controls.Env.Account
             var apiKeyFilePath = String.Format("{0}\\{1}", BelsaLor.Env.EnvConfigCommon.Instance.CommonEnvFolder, "session.apikey");
             try
             {
-                // If the server logout throws, the catch skips the file delete as well, so the
-                // local session file stays on disk.
-                Api.Was.WasApi.Instance.Logout();
-                if (File.Exists(apiKeyFilePath))
+                // The local session file is deleted even when the server logout throws; the error
+                // is logged below.
+                try
                 {
-                    File.Delete(apiKeyFilePath);
+                    Api.Was.WasApi.Instance.Logout();
+                }
+                finally
+                {
+                    if (File.Exists(apiKeyFilePath))
+                    {
+                        File.Delete(apiKeyFilePath);
+                    }
                 }
             }
             catch (Exception ex)

@@ -311,7 +311,7 @@ namespace BelsaLor.Controls.Env.Device
         private void DoReAuth(DeviceManagerData item)
         {
             var authentication = Authentication.AuthenticationFactory.CreateAuthentication(item.DeviceInfo.DeviceKind);
-            // Only the success path hides the indicator; the update call has no error handler.
+            // Both paths hide the indicator; a failed update is reported like a failed sign-in.
             authentication.AuthComplete += delegate(object sender, AuthEventArgs e)
                                            {
                                                IndicatorWindow.ShowLoadingIndicator(this, Localize.s01_text_loading);
@@ -329,6 +329,12 @@ namespace BelsaLor.Controls.Env.Device
                                                                        this, "toast_env",
                                                                        String.Format(
                                                                            Localize.s19_toast_recertification_succeeded, item.DeviceName));
+                                                               }, exception =>
+                                                               {
+                                                                   LogUtil.Error(Logger, exception.Message, exception);
+                                                                   IndicatorWindow.HideLoadingIndicator(this);
+                                                                   NotificationCenter.DefaultCenter.PostNotification(this, "toast_env",
+                                                                       String.Format(Localize.s19_error_recertification_failed, item.DeviceName));
                                                                });
                                            };
             authentication.AuthFail += (o, args) =>

@@ -41,11 +41,14 @@ namespace BelsaLor.Controls.Env.IndexingTarget
 
 
         /// <summary>
-        /// This only ever sets boxes to checked. Categories missing from the agent's list keep
-        /// whatever state the boxes already had.
+        /// Every box and the extra extensions are cleared first, so they show the agent's list and
+        /// nothing else.
         /// </summary>
         private void SetIndexingFormat(IndexingFormatData indexingFormat)
         {
+            this.CheckBoxDoc.IsChecked = this.CheckBoxMusic.IsChecked = this.CheckBoxVideo.IsChecked = this.CheckBoxImage.IsChecked =
+                this.CheckBoxCode.IsChecked = this.CheckBoxZip.IsChecked = this.CheckBoxEtc.IsChecked = false;
+            this.EtcAddExtensions.Text = string.Empty;
             foreach (var category in indexingFormat.Indexing.Category)
             {
                 switch (category)

@@ -13,6 +13,7 @@ using log4net;
 using WpfBaseLibrary.Controls.Tree;
 using BelsaLor.Api.Agent;
 using BelsaLor.Env;
+using BelsaLor.Controls.Message;
 using BelsaLor.Localization;
 using System;
 using BelsaLor.Utils;
@@ -131,7 +132,11 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
                 }
             }, exception =>
             {
-                System.Console.WriteLine(exception.Message);
+                // The placeholder goes back and the node closes, so the next expand reads again.
+                LogUtil.Error(Logger, exception.Message, exception);
+                item.Items.Add(_dummyNode);
+                item.IsExpanded = false;
+                MsgBox.Show(exception.Message);
             });
         }
 
@@ -156,6 +161,12 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
                     ChangeChildNodeCheckStatus(node, false);
                     _checkEventFlag = true;
                 }
+            }
+
+            // Unchecked by the user, a partial node drops the folders stored under it as well.
+            if (node.IsChecked == false)
+            {
+                RemoveContainPath(node.Tag.ToString());
             }
 
             // The parent decides the follow-up: a drive root only drops its own path, a subfolder
@@ -320,9 +331,8 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             bool? isChecked = false;
 
             var afolderPath = StringUtil.NormalizePath(folderPath);
-            // An exact match returns checked at once; otherwise any stored path containing this
-            // one makes it indeterminate. Contains is a plain substring test, so e.g. "C:\A" also
-            // matches "C:\AB".
+            // An exact match returns checked at once; otherwise any stored path under this one
+            // makes it indeterminate, e.g. "C:\A\B" for "C:\A" but not "C:\AB".
             foreach (var path in _indexingFolderList)
             {
                 var bpath = StringUtil.NormalizePath(path);
@@ -332,7 +342,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
                     break;
                 }
 
-                if (bpath.Contains(afolderPath))
+                if (IsUnder(bpath, afolderPath))
                 {
                     isChecked = null;
                 }
@@ -348,7 +358,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             foreach (var path in _indexingFolderList)
             {
                 var normalizeIndexingPath =  StringUtil.NormalizePath(path);
-                if (normalizeIndexingPath.Contains(normalizePath))
+                if (normalizeIndexingPath.Equals(normalizePath) || IsUnder(normalizeIndexingPath, normalizePath))
                 {
                     removeList.Add(path);
                 }
@@ -358,6 +368,14 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             {
                 _indexingFolderList.Remove(s);
             }
+        }
+
+        /// <summary>
+        /// Whether a normalized path lies below a normalized folder.
+        /// </summary>
+        private static bool IsUnder(string path, string folder)
+        {
+            return path.StartsWith(folder + Path.DirectorySeparatorChar);
         }
 
         private void RemoveEqualsPath(String path)
