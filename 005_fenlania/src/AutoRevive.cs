@@ -358,7 +358,8 @@ namespace fenlania
 
             DateTime now = DateTime.Now;
 
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("BelsaLor", true);
+            using RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true);
+            using RegistryKey key = software.OpenSubKey("BelsaLor", true);
 
             int crashcount = (int)key.GetValue("CrashCount", 0);
             int crashtotalcount = (int)key.GetValue("CrashTotalCount", 0);
@@ -397,7 +398,8 @@ namespace fenlania
 
         private void m_initCrashRegistry()
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("BelsaLor", true);
+            using RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true);
+            using RegistryKey key = software.OpenSubKey("BelsaLor", true);
 
             // If any one value is missing, all five are rewritten to their defaults, which also
             // clears existing counts.
@@ -444,12 +446,12 @@ namespace fenlania
         {
             try
             {
-                RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, osType);
-                RegistryKey jreKey = localKey.OpenSubKey(regPath);
+                using RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, osType);
+                using RegistryKey jreKey = localKey.OpenSubKey(regPath);
                 // CurrentVersion goes through double and back to text, so the subkey name is the
-                // number as printed in the current culture, e.g. "1.8".
-                double version = Convert.ToDouble(jreKey.GetValue("CurrentVersion").ToString());
-                RegistryKey versionKey = jreKey.OpenSubKey(version.ToString());
+                // number as the registry writes it in every culture, e.g. "1.8".
+                double version = Convert.ToDouble(jreKey.GetValue("CurrentVersion").ToString(), CultureInfo.InvariantCulture);
+                using RegistryKey versionKey = jreKey.OpenSubKey(version.ToString(CultureInfo.InvariantCulture));
                 string javaHome = versionKey.GetValue("JavaHome").ToString();
                 string javaExe = string.Format("{0}\\bin\\{1}", javaHome, "java.exe");
 

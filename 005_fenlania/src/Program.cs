@@ -20,7 +20,7 @@ namespace fenlania
             bool mutexCreated;
             // A named mutex keeps a second tray instance from running; the second copy just
             // returns.
-            new Mutex(true, "belsalorengine", out mutexCreated);
+            var mutex = new Mutex(true, "belsalorengine", out mutexCreated);
             if (mutexCreated == false)
             {
                 return;
@@ -51,6 +51,8 @@ namespace fenlania
                 // is called from the menu.
                 Application.Run();
             }
+            // The mutex must outlive the message loop, or a collection could free its name.
+            GC.KeepAlive(mutex);
         }
 
         /// <summary>

@@ -1,11 +1,13 @@
 extern alias tray;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using tray::fenlania;
+using tray::fenlania.Checker;
 using tray::fenlania.Scheduler;
 using KMSCC;
 using Microsoft.Win32;
@@ -55,6 +57,8 @@ namespace Tests.fenlania
         public void MenuStartsStopsRevivesAndExits()
         {
             InstallStandIns();
+            // a culture whose decimal separator is a comma, as on many PCs
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
             ContextMenus menu = null;
             var created = new ManualResetEvent(false);
             // The tray's own message loop, as Program.Main runs it.
@@ -74,6 +78,8 @@ namespace Tests.fenlania
             {
                 Assert.True(created.WaitOne(20000));
                 Assert.True(WaitFor(() => KisCount() == 1 && AgentAlive()), "started");
+                var checkJava = typeof(JavaChecker).GetMethod("CheckJava", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal(JavaChecker.JavaStatus.OK, checkJava.Invoke(JavaChecker.Instance, new object[] { RegistryView.Registry32, @"SOFTWARE\JavaSoft\Java Runtime Environment" }));
                 // read through the path AutoRevive writes it by: Mono keeps each path's values apart until flushed
                 using (var key = Registry.CurrentUser.OpenSubKey(@"Software\BelsaLor\")) Assert.NotNull(key.GetValue("JavaProcess"));
 
@@ -98,6 +104,7 @@ namespace Tests.fenlania
             }
             finally
             {
+                CultureInfo.DefaultThreadCurrentCulture = null;
                 Program.ms_AutoRevive.PAUSE = true;
                 Program.ms_AutoRevive.Stop();
                 System.Windows.Forms.Application.Exit();

@@ -3,6 +3,7 @@ using fenlania.Localization;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -69,8 +70,8 @@ namespace fenlania.Checker
         {
             try
             {
-                var arch = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, osType);
-                var regKey = arch.OpenSubKey(regPath);
+                using var arch = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, osType);
+                using var regKey = arch.OpenSubKey(regPath);
 
                 if (regKey == null)
                 {
@@ -79,8 +80,8 @@ namespace fenlania.Checker
 
                 // A missing value or unparsable text throws and lands in the catch as
                 // NotInstalled. For example, "1.6" parses to 1.6 and needs an update, while "1.8"
-                // passes.
-                var currentVersion = Convert.ToDouble(regKey.GetValue("CurrentVersion").ToString());
+                // passes. The registry writes a dot in every culture.
+                var currentVersion = Convert.ToDouble(regKey.GetValue("CurrentVersion").ToString(), CultureInfo.InvariantCulture);
 
                 if (currentVersion < 1.7)
                 {
@@ -89,7 +90,7 @@ namespace fenlania.Checker
 
                 // The parsed number is turned back into the subkey name, so "1.8" opens subkey
                 // "1.8".
-                var regVersionKey = regKey.OpenSubKey(currentVersion.ToString());
+                using var regVersionKey = regKey.OpenSubKey(currentVersion.ToString(CultureInfo.InvariantCulture));
                 var regJreHomeValue = regVersionKey.GetValue("JavaHome").ToString();
 
                 Log.Put($"JRE Path : {regJreHomeValue}");

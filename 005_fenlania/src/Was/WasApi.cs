@@ -105,7 +105,7 @@ namespace fenlania.Was
                 if (!File.Exists(apiKeyFile))
                     throw new NotFoundApiKeyException();
 
-                using (var br = new BinaryReader(File.Open(apiKeyFile, FileMode.Open)))
+                using (var br = new BinaryReader(File.Open(apiKeyFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     var enApikey = br.ReadString();
                     var deApikey = DecodeDes(enApikey, "CHANGEME");
