@@ -190,7 +190,6 @@ namespace SystemInfo
         public static int SetLocalKey()
         {
             var generatedKey = Guid.NewGuid().ToString();
-            Console.WriteLine("[" + generatedKey + "]");
 
             // A missing "Software" key throws NullReferenceException, which Main turns into
             // ErrorNotHandling.
@@ -198,10 +197,10 @@ namespace SystemInfo
             if (registryKey != null)
             {
                 var existConfKey = (string)registryKey.GetValue("LocalKey");
-                // An existing key is kept; the freshly printed GUID is then discarded.
-                if (existConfKey != null) return 0;
-
-                registryKey.SetValue("LocalKey", generatedKey);
+                // An existing key is kept, and it is the key printed.
+                if (existConfKey != null) generatedKey = existConfKey;
+                else registryKey.SetValue("LocalKey", generatedKey);
+                Console.WriteLine("[" + generatedKey + "]");
             }
             else { Console.WriteLine("registry null"); }
 

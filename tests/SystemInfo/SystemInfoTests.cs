@@ -42,15 +42,26 @@ namespace Tests.SystemInfo
             using (var key = SavedRegistry.BelsaLorKey()) Assert.Null(key.GetValue("JavaProcess"));
         }
 
+        private static string Printed(string arg)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { Assert.Equal(0, Run(arg)); }
+            finally { Console.SetOut(console); }
+            return output.ToString().Trim();
+        }
+
         [Fact]
-        public void LocalKeyIsWrittenOnceAndKept()
+        public void LocalKeyIsWrittenOnceKeptAndPrinted()
         {
             using (var key = SavedRegistry.BelsaLorKey()) key.DeleteValue("LocalKey", false);
-            Assert.Equal(0, Run("LocalKey"));
+            var printed = Printed("LocalKey");
             string first;
             using (var key = SavedRegistry.BelsaLorKey()) first = (string)key.GetValue("LocalKey");
             Assert.True(Guid.TryParse(first, out _));
-            Assert.Equal(0, Run("LocalKey"));
+            Assert.Equal("[" + first + "]", printed);
+            Assert.Equal("[" + first + "]", Printed("LocalKey"));
             using (var key = SavedRegistry.BelsaLorKey()) Assert.Equal(first, key.GetValue("LocalKey"));
         }
 
