@@ -94,8 +94,8 @@ namespace FileWatcher
                     File.Move(tmpReportFilename, reportFilename);
                 }
 
-                Stream reportStream = new FileStream(tmpReportFilename, FileMode.Create, FileAccess.Write);
-                StreamWriter reportFile = new StreamWriter(reportStream, System.Text.Encoding.UTF8);
+                using Stream reportStream = new FileStream(tmpReportFilename, FileMode.Create, FileAccess.Write);
+                using StreamWriter reportFile = new StreamWriter(reportStream, System.Text.Encoding.UTF8);
 
                 if (reportFile == null)
                 {

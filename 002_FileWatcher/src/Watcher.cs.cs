@@ -117,7 +117,7 @@ namespace FileWatcher
 		    {            
 			    if(!string.IsNullOrEmpty(skipFolders[i]))
 			    {
-				    if(filePath.IndexOf(skipFolders[i])==0)
+				    if(filePath.IndexOf(skipFolders[i], StringComparison.OrdinalIgnoreCase)==0)
 					    return true;
 			    }
 		    }
