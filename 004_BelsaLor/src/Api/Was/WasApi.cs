@@ -18,8 +18,8 @@ namespace BelsaLor.Api.Was
 
         /// <summary>
         /// Rest attributes name the section and action; in this class, the third argument is true
-        /// for calls made after sign-in and omitted for login, register and the system lookups that
-        /// need no session.
+        /// for calls made after sign-in, false for the password reset that a signed-out user asks
+        /// for, and omitted for login, register and the system lookups.
         /// </summary>
         [Rest(SectionAccount, "login")]
         public LoginData Login(string email, string password, string deviceKey)
