@@ -64,10 +64,9 @@ namespace FileWatcher
             skipFolders[1] = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
             skipFolders[2] = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
-            string sKegPath = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
-            string sKegPath2 = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
-            skipFolders[3] = (string)Registry.GetValue(sKegPath, "KisBinFolder", "");
-            skipFolders[4] = (string)Registry.GetValue(sKegPath2, "KisDatFolder", "");
+            string sRegPath = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
+            skipFolders[3] = (string)Registry.GetValue(sRegPath, "KisBinFolder", "");
+            skipFolders[4] = (string)Registry.GetValue(sRegPath, "KisDatFolder", "");
 
 
             Log.Put("skipFolders[3] = " + skipFolders[3]);

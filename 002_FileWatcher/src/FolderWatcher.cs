@@ -24,12 +24,11 @@ namespace FileWatcher
             skipFolders[1] = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
             skipFolders[2] = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 
-            string sKegPath = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
-            string sKegPath2 = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
+            string sRegPath = @"HKEY_CURRENT_USER\SOFTWARE\BelsaLor";
             // Registry.GetValue returns the default "" when the value is missing, but it returns
             // null when the key itself is missing. Both cases leave the slot inactive.
-            skipFolders[3] = (string)Registry.GetValue(sKegPath, "KisBinFolder", "");
-            skipFolders[4] = (string)Registry.GetValue(sKegPath2, "KisDatFolder", "");
+            skipFolders[3] = (string)Registry.GetValue(sRegPath, "KisBinFolder", "");
+            skipFolders[4] = (string)Registry.GetValue(sRegPath, "KisDatFolder", "");
                       
             // A path is skipped when it, or any folder above it, has any of these attributes.
             FileFlagMask = FileAttributes.Hidden | FileAttributes.System |
