@@ -97,9 +97,9 @@ namespace SystemInfo
 
             // Values are in kilobytes; with 8,000,000 total and 2,000,000 free the result is 75
             // percent used.
-            var percentFreeSpace = Convert.ToInt32((result.TotalVisibleMemorySize - result.FreePhysicalMemory) / result.TotalVisibleMemorySize * 100);
-            Console.WriteLine("Memory Usage : {0}%", percentFreeSpace);
-            return percentFreeSpace;
+            var percentUsed = Convert.ToInt32((result.TotalVisibleMemorySize - result.FreePhysicalMemory) / result.TotalVisibleMemorySize * 100);
+            Console.WriteLine("Memory Usage : {0}%", percentUsed);
+            return percentUsed;
         }
 
         private static int GetPowerStatus()
