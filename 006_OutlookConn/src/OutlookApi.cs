@@ -63,8 +63,8 @@ namespace OutlookConn
 
             foreach (Store store in _outlookNs.Stores)
             {
-                var folderPath = store.GetRootFolder().Folders;
-                GetSubFolderList(store, folderPath, folderList);
+                var rootFolders = store.GetRootFolder().Folders;
+                GetSubFolderList(store, rootFolders, folderList);
             }
 
             WriteStringList(saveFolderPath, saveFileName, folderList);
@@ -416,9 +416,9 @@ namespace OutlookConn
             // fields so each field stays on its own line. AttachedFiles is written as is.
             string body = string.Format("{0}\n{1}\n{2}\n{3}\n{4}\n{5}\n{6}\n{7}\n{8}\n{9}\n{10}\n{11}",
                                         !string.IsNullOrEmpty(outlookMetaData.Title) ? outlookMetaData.Title.Replace("\n", "") : "",
-                                        DateTimeToLong(outlookMetaData.CreateTime),
-                                        DateTimeToLong(outlookMetaData.ModifyTime),
-                                        DateTimeToLong(outlookMetaData.AccessTime),
+                                        DateUtil.DateTimeToLong(outlookMetaData.CreateTime),
+                                        DateUtil.DateTimeToLong(outlookMetaData.ModifyTime),
+                                        DateUtil.DateTimeToLong(outlookMetaData.AccessTime),
                                         !string.IsNullOrEmpty(outlookMetaData.MailId) ? outlookMetaData.MailId.Replace("\n", "") : "",
                                         !string.IsNullOrEmpty(outlookMetaData.BoxId) ? outlookMetaData.BoxId.Replace("\n", "") : "",
                                         !string.IsNullOrEmpty(outlookMetaData.Title2) ? outlookMetaData.Title2.Replace("\n", "") : "",
@@ -436,16 +436,6 @@ namespace OutlookConn
         {
             string outputFilePath = string.Format("{0}\\{1}.txt", saveFolderPath, index);
             File.WriteAllText(outputFilePath, body);
-        }
-
-        /// <summary>
-        /// Whole seconds since 1970-01-01 UTC, floored. For example, 00:01:30.9 UTC on that day
-        /// gives 90. Times of unspecified kind are treated as local by ToUniversalTime.
-        /// </summary>
-        private static double DateTimeToLong(DateTime time)
-        {
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return Math.Floor((time.ToUniversalTime() - epoch).TotalSeconds);
         }
 
         private static string GetRecipients(Recipients recipients)
