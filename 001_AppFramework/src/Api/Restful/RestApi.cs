@@ -17,7 +17,7 @@ namespace AppFramework.Api.Restful
             {
                 return;
             }
-            AddDefaultClient(defaultHeader);
+            AddDefaultHeaders(defaultHeader);
         }
 
         public virtual IRestResponse CallApi(IRestRequest request)
@@ -45,7 +45,7 @@ namespace AppFramework.Api.Restful
             return tcs.Task;
         }
 
-        private void AddDefaultClient(IEnumerable<KeyValuePair<string, string>> addHeaders)
+        private void AddDefaultHeaders(IEnumerable<KeyValuePair<string, string>> addHeaders)
         {
             foreach (var header in addHeaders)
             {

@@ -16,7 +16,7 @@ namespace AppFramework.Database.Save
             return $"{SaveFolderPath}\\{FileName}.bin";
         }
 
-        protected override string SeaializeData(T data)
+        protected override string SerializeData(T data)
         {
             return FileUtil.SerializeObject(data);
         }

@@ -17,7 +17,7 @@ namespace AppFramework.Database.Save
 
         public virtual void SaveData(T data)
         {
-            var dataString = SeaializeData(data);
+            var dataString = SerializeData(data);
             var path = GetFilePath();
             File.WriteAllText(path, dataString);
         }
@@ -39,7 +39,7 @@ namespace AppFramework.Database.Save
             return $"{SaveFolderPath}\\{FileName}";
         }
 
-        protected abstract string SeaializeData(T data);
+        protected abstract string SerializeData(T data);
 
         protected abstract T DeserializeData(string content);
     }
@@ -55,7 +55,7 @@ namespace AppFramework.Database.Save
             return $"{SaveFolderPath}\\{FileName}.json";
         }
 
-        protected override string SeaializeData(T data)
+        protected override string SerializeData(T data)
         {
             return JsonConvert.SerializeObject(data);
         }

@@ -27,7 +27,7 @@ namespace AppFramework.Database.Save
             return data;
         }
 
-        protected override string SeaializeData(T data)
+        protected override string SerializeData(T data)
         {
             var serializer = new XmlSerializer(data.GetType());
 
