@@ -53,7 +53,7 @@ namespace KMSCC
         /// one. Every WaitOne must be paired with exactly one ReleaseMutex on the same thread, or
         /// ReleaseMutex throws.
         /// </summary>
-        private static Mutex mutexDownload = new Mutex();
+        private static Mutex mutexRelay = new Mutex();
 
         /// <summary>
         /// Relay mode: the user name and host key are sent to the relay (opcode 2000) before each
@@ -223,27 +223,27 @@ namespace KMSCC
             // exactly what was acquired.
             if (this.m_enumConnectType == ConnectType.agentviarelay)
             {
-                mutexDownload.WaitOne();
+                mutexRelay.WaitOne();
             }
             try
             {
                 if (this.m_connect() == false)
                 {
-                    throw new KMSException(4001);
+                    throw new KMSException(KMSException.ERR_NOTCONNECTEDSERVER);
                 }
                 if (m_oComm == null)
                 { //not connected
-                    throw new KMSException(4002);
+                    throw new KMSException(KMSException.ERR_FAILCONNECTEDSERVER);
                 }
 
                 m_paramList = new KMSParamList(m_oComm, LOG);
-                m_paramList.RemoteCall(666);
+                m_paramList.RemoteCall(KMSOpcode.KMS_OPCODE_KIS_KILL);
             }
             finally
             {
                 if (this.m_enumConnectType == ConnectType.agentviarelay)
                 {
-                    mutexDownload.ReleaseMutex();
+                    mutexRelay.ReleaseMutex();
                 }
                 m_disconnect();
             }
@@ -258,22 +258,22 @@ namespace KMSCC
             // was acquired, even when the connect checks throw.
             if (this.m_enumConnectType == ConnectType.agentviarelay)
             {
-                mutexDownload.WaitOne();
+                mutexRelay.WaitOne();
             }
             string strRecvMsg = "";
             try
             {
                 if (this.m_enumConnectType == ConnectType.none)
                 {
-                    throw new KMSException(4015);
+                    throw new KMSException(KMSException.ERR_WRONGCONNECTTYPE);
                 }
                 if (this.m_connect() == false)
                 {
-                    throw new KMSException(4001);
+                    throw new KMSException(KMSException.ERR_NOTCONNECTEDSERVER);
                 }
                 if (m_oComm == null) //not connected
                 {
-                    throw new KMSException(4002);
+                    throw new KMSException(KMSException.ERR_FAILCONNECTEDSERVER);
                 }
 
                 m_paramList = new KMSParamList(m_oComm, LOG);
@@ -288,11 +288,11 @@ namespace KMSCC
                 m_paramList.Clear();
                 m_paramList.Enqueue(new KMSParam(m_paramList, strTRName, true));
                 m_paramList.Enqueue(new KMSParam(m_paramList, strSendMsg, true));
-                m_paramList.RemoteCall(2002);
+                m_paramList.RemoteCall(KMSOpcode.KMS_OPCODE_AGENT_CALLTRANSACTION);
 
                 // Opcode 444 is the error reply: an int code, then a message string, read in that
                 // order.
-                if (m_paramList.OpCode == 444)
+                if (m_paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(m_paramList.Dequeue().GetInt(), m_paramList.Dequeue().GetStr(true));
                 }
@@ -302,7 +302,7 @@ namespace KMSCC
             {
                 if (this.m_enumConnectType == ConnectType.agentviarelay)
                 {
-                    mutexDownload.ReleaseMutex();
+                    mutexRelay.ReleaseMutex();
                 }
                 m_disconnect();
             }
@@ -315,58 +315,58 @@ namespace KMSCC
         {
             if (this.m_enumConnectType == ConnectType.none)
             {
-                throw new KMSException(4015);
+                throw new KMSException(KMSException.ERR_WRONGCONNECTTYPE);
             }
             // These checks run before the mutex is taken, so a failure here throws without locking
             // or disconnecting. After a successful connect that later throws, the socket stays
             // open until the next call.
             if (this.m_connect() == false)
             {
-                throw new KMSException(4001);
+                throw new KMSException(KMSException.ERR_NOTCONNECTEDSERVER);
             }
 
             if (m_oComm == null) //not connected
             {
-                throw new KMSException(4002);
+                throw new KMSException(KMSException.ERR_FAILCONNECTEDSERVER);
             }
             // Only relay-mode transfers are serialized; direct agent downloads can run at the same
             // time.
             if (this.m_enumConnectType == ConnectType.agentviarelay)
             {
-                mutexDownload.WaitOne();
+                mutexRelay.WaitOne();
             }
             string strRecvMsg = "";
             try
             {
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal);
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal);
                 }
                 // Repeats the earlier checks inside the try block; here m_connect returns true at
                 // once because the connection is already open.
                 if (this.m_enumConnectType == ConnectType.none)
                 {
-                    throw new KMSException(4015);
+                    throw new KMSException(KMSException.ERR_WRONGCONNECTTYPE);
                 }
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP1");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP1");
                 }
                 if (this.m_connect() == false)
                 {
-                    throw new KMSException(4001);
+                    throw new KMSException(KMSException.ERR_NOTCONNECTEDSERVER);
                 }
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP2");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP2");
                 }
                 if (m_oComm == null) //not connected
                 {
-                    throw new KMSException(4002);
+                    throw new KMSException(KMSException.ERR_FAILCONNECTEDSERVER);
                 }
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP3");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP3");
                 }
                 // Saved so that DownloadStop can tell the parameter list which file to stop.
                 m_strSaveFileName = strFileNameOnLocal;
@@ -381,27 +381,27 @@ namespace KMSCC
                 m_paramList.Clear();
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP4");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP4");
                 }
                 m_paramList.Enqueue(new KMSParam(m_paramList, strTRName, true));
                 m_paramList.Enqueue(new KMSParam(m_paramList, strSendMsg, true));
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP5");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP5");
                 }
-                m_paramList.RemoteCall(2003);
+                m_paramList.RemoteCall(KMSOpcode.KMS_OPCODE_AGENT_DOWNLOADFILE);
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile start:" + strFileNameOnLocal + "BP6");
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start:" + strFileNameOnLocal + "BP6");
                 }
 
-                if (m_paramList.OpCode == 444)
+                if (m_paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     int nErrCode = m_paramList.Dequeue().GetInt();
                     string strErrCode = m_paramList.Dequeue().GetStr(true);
                     if (KMSLog.TESTLOG != null)
                     {
-                        KMSLog.TESTLOG.FORMAT(1, "downloadfile start: error{0} {1}BP7", nErrCode, strFileNameOnLocal);
+                        KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile start: error{0} {1}BP7", nErrCode, strFileNameOnLocal);
                     }
                     throw new KMSException(nErrCode, strErrCode);
                 }
@@ -411,14 +411,14 @@ namespace KMSCC
                 strRecvMsg = m_paramList.Dequeue().GetFile(strFileNameOnLocal);
                 if (KMSLog.TESTLOG != null)
                 {
-                    KMSLog.TESTLOG.FORMAT(1, "downloadfile end:" + strFileNameOnLocal);
+                    KMSLog.TESTLOG.FORMAT(KMSLogLevel.LEVEL1, "downloadfile end:" + strFileNameOnLocal);
                 }
             }
             finally
             {
                 if (this.m_enumConnectType == ConnectType.agentviarelay)
                 {
-                    mutexDownload.ReleaseMutex();
+                    mutexRelay.ReleaseMutex();
                 }
                 m_disconnect();
             }
@@ -433,9 +433,9 @@ namespace KMSCC
         {
             m_paramList.Enqueue(new KMSParam(m_paramList, m_strUserName, true));
             m_paramList.Enqueue(new KMSParam(m_paramList, m_strHostKey, true));
-            m_paramList.RemoteCall(2000);
+            m_paramList.RemoteCall(KMSOpcode.KMS_OPCODE_BYPASS);
 
-            if (m_paramList.OpCode == 444)
+            if (m_paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
             {
                 throw new KMSException(m_paramList.Dequeue().GetInt());
             }
@@ -449,22 +449,22 @@ namespace KMSCC
         {
             if (this.m_enumConnectType == ConnectType.none)
             {
-                throw new KMSException(4015);
+                throw new KMSException(KMSException.ERR_WRONGCONNECTTYPE);
             }
             if (this.m_connect() == false)
             {
-                throw new KMSException(4001);
+                throw new KMSException(KMSException.ERR_NOTCONNECTEDSERVER);
             }
 
             if (m_oComm == null) //not connected
             {
-                throw new KMSException(4002);
+                throw new KMSException(KMSException.ERR_FAILCONNECTEDSERVER);
             }
             // The same ordering applies here: the connect checks come before the mutex, and the
             // try/finally only covers the code after it.
             if (this.m_enumConnectType == ConnectType.agentviarelay)
             {
-                mutexDownload.WaitOne();
+                mutexRelay.WaitOne();
             }
             string strRecvMsg = "";
             try
@@ -482,9 +482,9 @@ namespace KMSCC
                 // The local file goes as a file parameter from offset 0, built from the root and
                 // the file name.
                 m_paramList.Enqueue(new KMSParam(m_paramList, Path.Combine(strRootPathOnLocal, strFileNameOnLocal), 0L, false));
-                m_paramList.RemoteCall(2004);
+                m_paramList.RemoteCall(KMSOpcode.KMS_OPCODE_AGENT_UPLOADFILE);
 
-                if (m_paramList.OpCode == 444)
+                if (m_paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(m_paramList.Dequeue().GetInt(), m_paramList.Dequeue().GetStr(true));
                 }
@@ -494,7 +494,7 @@ namespace KMSCC
             {
                 if (this.m_enumConnectType == ConnectType.agentviarelay)
                 {
-                    mutexDownload.ReleaseMutex();
+                    mutexRelay.ReleaseMutex();
                 }
                 m_disconnect();
             }
@@ -535,9 +535,9 @@ namespace KMSCC
                 paramList.Enqueue(new KMSParam(paramList, strOSVersion, true));
                 paramList.Enqueue(new KMSParam(paramList, nAPPVersion));
                 paramList.Enqueue(new KMSParam(paramList, strParam, true));
-                paramList.RemoteCall(555);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_ROUTER_CHECKSYSTEM);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt(), paramList.Dequeue().GetStr(true));
                 }
@@ -567,9 +567,9 @@ namespace KMSCC
                 KMSComm oComm = new KMSComm(tcp.Client, false);
                 KMSParamList paramList = new KMSParamList(oComm, LOG);
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(777);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_ROUTER_ALLOCRELAYSERVER);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt(), paramList.Dequeue().GetStr(true));
                 }
@@ -602,9 +602,9 @@ namespace KMSCC
                 KMSParamList paramList = new KMSParamList(oComm, LOG);
                 paramList.Enqueue(new KMSParam(paramList, strUserName, true));
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(801);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_ROUTER_GETMAINAGENTIDENTIFIER);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt(), paramList.Dequeue().GetStr(true));
                 }
@@ -630,14 +630,14 @@ namespace KMSCC
 
             try
             {
-                tcp = new System.Net.Sockets.TcpClient();
+                tcp = new TcpClient();
                 tcp.Connect(strRelayIP, nPort);
                 KMSComm oComm = new KMSComm(tcp.Client, false);
                 KMSParamList paramList = new KMSParamList(oComm, LOG);
                 paramList.Enqueue(new KMSParam(paramList, strUserName, true));
-                paramList.RemoteCall(1001);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_RELAY_GETLISTHOSTINFO);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt(), paramList.Dequeue().GetStr(true));
                 }
@@ -679,8 +679,8 @@ namespace KMSCC
                 KMSParamList paramList = new KMSParamList(oComm, LOG);
 
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(222);
-                if (paramList.OpCode == 444)
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_PINGEX);
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     return false;
                 }
@@ -689,7 +689,7 @@ namespace KMSCC
             {
                 if (LOG != null)
                 {
-                    LOG.FORMAT(0, "{0} {1}", nIndex, e.ToString());
+                    LOG.FORMAT(KMSLogLevel.ERROR, "{0} {1}", nIndex, e.ToString());
                 }
                 return false;
             }
@@ -721,17 +721,17 @@ namespace KMSCC
 
                 paramList.Enqueue(new KMSParam(paramList, strUserName, true));
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(2000);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_BYPASS);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt());
                 }
                 // Clears the 2000 reply so that only the device key goes with 222.
                 paramList.Clear();
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(222);
-                if (paramList.OpCode == 444)
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_PINGEX);
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     return false;
                 }
@@ -740,7 +740,7 @@ namespace KMSCC
             {
                 if (LOG != null)
                 {
-                    LOG.FORMAT(0, "{0} {1}", nIndex, e.ToString());
+                    LOG.FORMAT(KMSLogLevel.ERROR, "{0} {1}", nIndex, e.ToString());
                 }
                 return false;
             }
@@ -776,9 +776,9 @@ namespace KMSCC
                 tcp = TimeOutSocket.Connect(strTargetIP, nPort, nTimeOut);
                 KMSComm oComm = new KMSComm(tcp.Client, false);
                 KMSParamList paramList = new KMSParamList(oComm, LOG);
-                paramList.RemoteCall(111);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_PING);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     return false;
                 }
@@ -787,7 +787,7 @@ namespace KMSCC
             {
                 if (LOG != null)
                 {
-                    LOG.FORMAT(0, "{0} {1}", nIndex, e.ToString());
+                    LOG.FORMAT(KMSLogLevel.ERROR, "{0} {1}", nIndex, e.ToString());
                 }
                 return false;
             }
@@ -815,15 +815,15 @@ namespace KMSCC
 
                 paramList.Enqueue(new KMSParam(paramList, strUserName, true));
                 paramList.Enqueue(new KMSParam(paramList, strDeviceKey, true));
-                paramList.RemoteCall(2000);
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_BYPASS);
 
-                if (paramList.OpCode == 444)
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     throw new KMSException(paramList.Dequeue().GetInt());
                 }
                 paramList.Clear();
-                paramList.RemoteCall(111);
-                if (paramList.OpCode == 444)
+                paramList.RemoteCall(KMSOpcode.KMS_OPCODE_PING);
+                if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                 {
                     return false;
                 }
@@ -832,7 +832,7 @@ namespace KMSCC
             {
                 if (LOG != null)
                 {
-                    LOG.FORMAT(0, "{0} {1}", nIndex, e.ToString());
+                    LOG.FORMAT(KMSLogLevel.ERROR, "{0} {1}", nIndex, e.ToString());
                 }
                 return false;
             }
@@ -860,8 +860,8 @@ namespace KMSCC
                 if (ms_nIndex++ % 2 == 0)
                 {
                     KMSParamList paramList = new KMSParamList(oComm, LOG);
-                    paramList.RemoteCall(111);
-                    if (paramList.OpCode == 444)
+                    paramList.RemoteCall(KMSOpcode.KMS_OPCODE_PING);
+                    if (paramList.OpCode == KMSOpcode.KMS_OPCODE_ERROR)
                     {
                         return;
                     }

@@ -17,7 +17,7 @@ namespace KMSCC
 		// Error Code
 		public const int ERR_SYSTEMERROR		= 666;	
 		public const int ERR_REQUESTBYWRONGUSER     = 622;
-		public const int ERR_NOTEXISTTRANSACTINTYPE = 700;
+		public const int ERR_NOTEXISTTRANSACTIONTYPE = 700;
 
 		// parameter protocol error
 		public const int ERR_WRONG_CHECKSTART	= 1000;
@@ -74,7 +74,7 @@ namespace KMSCC
 		public const int ERR_INVALIDXML_SETMOBILEMETA		= 4018;
 		
 		//load file entity
-		public const int ERR_FILEEMPTH						=4019;
+		public const int ERR_FILEEMPTY						=4019;
 		public const int ERR_CANNOTACCESS					=4020;
 		/// <summary>
 		/// ERR_UNAUTHORIZEDACCESS and ERR_CANNOTACCESS are separate values. Handlers that compare
@@ -111,7 +111,7 @@ namespace KMSCC
 		public const int KIS_ERR_BAD_INDEXERINFO                  = 17;
 		public const int KIS_ERR_NOT_POP3_URL                     = 18;
 		public const int KIS_ERR_NOT_POP3ATTACH_URL               = 19;
-		public const int KIS_ERR_BAD_TARGET_FRO_MAIL              = 20;
+		public const int KIS_ERR_BAD_TARGET_FOR_MAIL              = 20;
 		public const int KIS_ERR_XML_PARSING                      = 21;
 		public const int KIS_ERR_OUTLOOK_WORKING                  = 22;
 		public const int KIS_ERR_NOT_OUTLOOK_URL                  = 23;

@@ -12,7 +12,7 @@ namespace KMSCC
         public const int KMS_OPCODE_PINGEX         = 222;
 
         public const int KMS_OPCODE_KIS_KILL       = 666;
-        public const int KMS_OPCODE_KIS_CHANGEDDEVIDE = 667;
+        public const int KMS_OPCODE_KIS_CHANGEDDEVICE = 667;
         public const int KMS_OPCODE_KIS            = 7927;
 
         public const int KMS_OPCODE_ROUTER_CHECKSYSTEM           = 555;

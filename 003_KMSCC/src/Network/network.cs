@@ -13,13 +13,13 @@ namespace KMSCC.Network
     public class WOLClass : UdpClient
     {
         public WOLClass() : base() { }
-        public void SetClientToBrodcastMode()
+        public void SetClientToBroadcastMode()
         {
             if (this.Active)
             {
-                if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(2, "\t DP1");
+                if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(KMSLogLevel.LEVEL2, "\t DP1");
                 Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
-                if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(2, "\t DP2");
+                if (KMSClient.LOG != null) KMSClient.LOG.FORMAT(KMSLogLevel.LEVEL2, "\t DP2");
             }
         }
     }
@@ -38,7 +38,7 @@ namespace KMSCC.Network
 
 			// Socket options are applied in the constructor, so every KMSComm starts with the same
 			// settings whether the socket came from Accept or Connect.
-			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, (bool)true);
+			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true);
 			try 
             { 
                 mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true); 
@@ -49,15 +49,15 @@ namespace KMSCC.Network
 			catch
 			{
 			}
-			// 32768 * 10 = 327680 bytes, ten times KMSParamSize.TCP_BUFFER_SIZE.
-			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, (int)(32768*10));
-			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, (bool)true);
+			// Ten times KMSParamSize.TCP_BUFFER_SIZE: 327680 bytes.
+			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, KMSParamSize.TCP_BUFFER_SIZE * 10);
+			mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			// On the server side, Close returns at once without lingering. On the client side,
 			// Close may block for up to 10 seconds while unsent data is flushed.
 			if (bServer == true)
-				mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, (object)new LingerOption(false,0));
+				mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(false,0));
 			else
-				mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, (object)new LingerOption(true,10));
+				mSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(true,10));
 			// Every receive starts with a 30000 ms timeout until SetRecvTimeout is called again.
 			SetRecvTimeout(1000*30);
 		}
@@ -169,7 +169,7 @@ namespace KMSCC.Network
 				{
 					if( KMSClient.LOG != null )
 					{
-                        KMSClient.LOG.FORMAT(0, "{0}", e.ToString());
+                        KMSClient.LOG.FORMAT(KMSLogLevel.ERROR, "{0}", e.ToString());
 					}
 					throw new KMSException(KMSException.ERR_RECVTIMEOUT);
 				}
@@ -286,7 +286,7 @@ namespace KMSCC.Network
 		{
             using WOLClass myWOLClass = new WOLClass();//Make UdpClient
 			myWOLClass.Connect(new IPAddress(0xffffffff),0x2fff);//Sets the IP address and Port number for the remote host.
-			myWOLClass.SetClientToBrodcastMode();//Set Socket Broadcast
+			myWOLClass.SetClientToBroadcastMode();//Set Socket Broadcast
 
 			int counter =0; 
 			//buffer to be send
@@ -309,8 +309,7 @@ namespace KMSCC.Network
 				}
 			}
 			//now send wake up packet
-			int reterned_value = 
-				myWOLClass.Send(bytes, 1024);            
+			myWOLClass.Send(bytes, 1024);            
 		}
 
 	}
