@@ -310,7 +310,7 @@ namespace fenlania
             // Converts ticks to whole seconds; the added constant cancels out in the difference
             // below. Example: revives 3 seconds apart give a difference of 3, which is under 5, so
             // this waits 5 seconds.
-            long lTicks = DT.Ticks / 10000000 + 62125920000;
+            long lTicks = DT.Ticks / TimeSpan.TicksPerSecond + 62125920000;
 
             if ((lTicks - m_lReviveTime) < 5)
             {
@@ -386,8 +386,6 @@ namespace fenlania
             {
                 key.SetValue("CrashCount", 0, RegistryValueKind.DWord);
             }
-
-            Int64 curTime = Convert.ToInt64(now.ToString("yyyyMMddHHmmss"));
 
             key.SetValue("CrashTotalCount", ++crashtotalcount, RegistryValueKind.DWord);
             // Stored as yyyyMMddHHmmss, the same format that ParseExact reads above.

@@ -64,12 +64,11 @@ namespace fenlania
         public void Start(bool bKIS, bool bKISAgent)
         {
             Program.ms_AutoRevive.Start(bKIS, bKISAgent);
-            MethodInvoker iv = null;
             
             if (menu.InvokeRequired)
             {
                 menu.Invoke
-                    (iv =
+                    ((MethodInvoker)
                          delegate
                              {
                                  itemStart.Enabled = false;
@@ -148,12 +147,11 @@ namespace fenlania
         {
             Program.ms_AutoRevive.PAUSE = true;
             Program.ms_AutoRevive.Stop();
-            MethodInvoker iv = null;
             
             if (menu.InvokeRequired)
             {
                 menu.Invoke
-                    (iv = delegate
+                    ((MethodInvoker)delegate
                               {
                                   itemStart.Enabled = true;
                                   itemStop.Enabled = false;

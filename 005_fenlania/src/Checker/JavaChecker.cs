@@ -33,30 +33,30 @@ namespace fenlania.Checker
         {
             // Each install location is read in both the 32-bit and 64-bit registry views, because
             // the two builds register under different views.
-            var ok64 = CheckJava(RegistryView.Registry32, @"SOFTWARE\JavaSoft\Java Runtime Environment");
-            var ok32 = CheckJava(RegistryView.Registry64, @"SOFTWARE\JavaSoft\Java Runtime Environment");
+            var ok32 = CheckJava(RegistryView.Registry32, @"SOFTWARE\JavaSoft\Java Runtime Environment");
+            var ok64 = CheckJava(RegistryView.Registry64, @"SOFTWARE\JavaSoft\Java Runtime Environment");
 
-            var ok64dev = CheckJava(RegistryView.Registry32, @"SOFTWARE\JavaSoft\Java Development Kit");
-            var ok32dev = CheckJava(RegistryView.Registry64, @"SOFTWARE\JavaSoft\Java Development Kit");
+            var ok32dev = CheckJava(RegistryView.Registry32, @"SOFTWARE\JavaSoft\Java Development Kit");
+            var ok64dev = CheckJava(RegistryView.Registry64, @"SOFTWARE\JavaSoft\Java Development Kit");
 
-            var jre_status = JavaStatus.OK;
+            var jreStatus = JavaStatus.OK;
             // Any single OK result wins. Otherwise any outdated install wins over none found.
-            if ((int) ok32 == (int) JavaStatus.OK || (int) ok64 == (int) JavaStatus.OK ||
-                (int) ok32dev == (int) JavaStatus.OK || (int) ok64dev == (int) JavaStatus.OK)
+            if (ok32 == JavaStatus.OK || ok64 == JavaStatus.OK ||
+                ok32dev == JavaStatus.OK || ok64dev == JavaStatus.OK)
             {
-                jre_status = JavaStatus.OK;
+                jreStatus = JavaStatus.OK;
             }
             else if (ok32 == JavaStatus.UpdateRequire || ok64 == JavaStatus.UpdateRequire ||
                      ok32dev == JavaStatus.UpdateRequire || ok64dev == JavaStatus.UpdateRequire)
             {
-                jre_status = JavaStatus.UpdateRequire;
+                jreStatus = JavaStatus.UpdateRequire;
             }
             else
             {
-                jre_status = JavaStatus.NotInstalled;
+                jreStatus = JavaStatus.NotInstalled;
             }
 
-            switch (jre_status)
+            switch (jreStatus)
             {
                 case JavaStatus.NotInstalled:
                 case JavaStatus.UpdateRequire:

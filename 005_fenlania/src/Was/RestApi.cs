@@ -35,7 +35,7 @@ namespace fenlania.Was
 		/// <returns>RestAPI JSON return value</returns>
 		public object CallApi(string section, string command, Dictionary<string, object> paramsMap)
 		{
-			var baseUri = $"{ServerDomain}/{"v1"}";
+			var baseUri = $"{ServerDomain}/v1";
 
 			var restClient = new RestClient(baseUri);
 
@@ -71,8 +71,7 @@ namespace fenlania.Was
 			if (response.StatusCode != HttpStatusCode.OK)
 			{
 				var msg = $"Server error (HTTP {response.StatusCode}: {response.StatusDescription}).";
-				var x = new Exception(msg);
-				throw x;
+				throw new Exception(msg);
 			}
 
 			var json = response.Content;
@@ -96,7 +95,7 @@ namespace fenlania.Was
 
 				// The coded exception is still thrown after the invalid-key hook runs, so callers
 				// always see the failure.
-				var errorName = $"err_was_{Convert.ToInt32(errorCode)}";
+				var errorName = $"err_was_{errorCode}";
 
 				throw new WasApiException(errorCode, errorName);
 			}

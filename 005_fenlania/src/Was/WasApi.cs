@@ -127,18 +127,18 @@ namespace fenlania.Was
 
         private String DecodeDes(String input, String key)
         {
-            var dataArr = System.Text.Encoding.ASCII.GetBytes(key);
+            var keyBytes = System.Text.Encoding.ASCII.GetBytes(key);
             var desCrypto = new DESCryptoServiceProvider
             {
-                Key = dataArr,
-                IV = dataArr
+                Key = keyBytes,
+                IV = keyBytes
             };
 
             var outStream = new MemoryStream();
             var desDecrypt = new CryptoStream(outStream, desCrypto.CreateDecryptor(), CryptoStreamMode.Write);
 
-            var dataArr2 = Convert.FromBase64String(input);
-            desDecrypt.Write(dataArr2, 0, dataArr2.Length);
+            var cipherBytes = Convert.FromBase64String(input);
+            desDecrypt.Write(cipherBytes, 0, cipherBytes.Length);
 
             desDecrypt.FlushFinalBlock();
 
