@@ -124,7 +124,7 @@ namespace BelsaLor {
             buttons.Add(new MsgBoxButtonData(Localize.s93_dialog_btn_close, MsgBoxButtonColor.Orange, MessageBoxResult.Yes));
             buttons.Add(new MsgBoxButtonData(Localize.s99_dialog_btn_cancel, MsgBoxButtonColor.Gray, MessageBoxResult.No));
             // The null third argument is cast to string to pick one overload of Show.
-            var result = MsgBox.Show(title, text, (string)null, buttons);
+            var result = MsgBox.Show(title, text, null, buttons);
 
             if (result != MessageBoxResult.Yes) {
                 e.Cancel = true;

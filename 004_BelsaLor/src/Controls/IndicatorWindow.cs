@@ -19,13 +19,13 @@ namespace BelsaLor.Controls
         protected override AdornedControl GetAdornedControl()
         {
             //look for a adorned control in this window
-            var adornecControl = this.FindVisualChildren<AdornedControl>();
+            var adornedControls = this.FindVisualChildren<AdornedControl>();
             //if there is one, get it
-            if (adornecControl.Any())
+            if (adornedControls.Any())
             {
                 // When the window has several adorned controls, the first one found in the visual
                 // tree is used.
-                return adornecControl.FirstOrDefault();
+                return adornedControls.FirstOrDefault();
             }
             //return null if there is none
             return null;
@@ -34,7 +34,7 @@ namespace BelsaLor.Controls
         /// <summary>
         /// Show a cool loading indication
         /// </summary>
-        public virtual INdicator ShowLoadingIndicator(string msg = null)
+        public virtual IIndicator ShowLoadingIndicator(string msg = null)
         {
             //create new indicator
             var indicator = new LoadingIndicator();
@@ -53,7 +53,7 @@ namespace BelsaLor.Controls
         /// <summary>
         /// Shows a cool downloading indication
         /// </summary>
-        public virtual INdicator ShowDownloadIndicator()
+        public virtual IIndicator ShowDownloadIndicator()
         {
             //create new indicator
             var indicator = new DownloadingIndicator();

@@ -19,10 +19,10 @@ namespace BelsaLor.Model
         public string Category { get; set; }
 
         /// <summary>
-        /// The platform string is mapped to the enum by WasAnnouncePlayformConverter.
+        /// The platform string is mapped to the enum by WasAnnouncePlatformConverter.
         /// </summary>
         [JsonProperty("platform")]
-        [JsonConverter(typeof(WasAnnouncePlayformConverter))]
+        [JsonConverter(typeof(WasAnnouncePlatformConverter))]
         public AnnouncePlatform Platform { get; set; }
 
         [JsonProperty("lang")]

@@ -123,17 +123,17 @@ namespace BelsaLor.Api.Agent
             {
                 var item = new DirectoryItemData();
                 var path = node.SelectSingleNode("path").InnerText;
-                var typeStiring = node.SelectSingleNode("type").InnerText;
+                var typeString = node.SelectSingleNode("type").InnerText;
 
                 // Volumes are kept only when drivetype is "Fixed". Other volumes are dropped
                 // before Path and Name are set, so they never reach the list.
-                if (typeStiring.Equals("V"))
+                if (typeString.Equals("V"))
                 {
                     item.ItemType = DirectoryDataType.Volume;
                     // RemoveableVolume 
                     if (!node.SelectSingleNode("drivetype").InnerText.Equals("Fixed")) continue;
                 }
-                else if (typeStiring.Equals("D"))
+                else if (typeString.Equals("D"))
                 {
                     item.ItemType = DirectoryDataType.Directory;
                 }
@@ -596,13 +596,13 @@ namespace BelsaLor.Api.Agent
             var removeExtensionPath = string.Format("{0}/{1}", "removeextensions", "extension");
             var addExtensionPath = string.Format("{0}/{1}", "addextensions", "extension");
 
-            var cateogoryNodeList = node.SelectNodes(categoryPath);
+            var categoryNodeList = node.SelectNodes(categoryPath);
             var removeExtensionNodeList = node.SelectNodes(removeExtensionPath);
             var addExtensionNodeList = node.SelectNodes(addExtensionPath);
 
             // Enum.Parse without ignoreCase, so category text must match an IndexingCategory
             // member name exactly, including case. One unknown name fails the whole section.
-            var categoryList = cateogoryNodeList.Cast<XmlNode>().Select(categoryNode => (IndexingCategory)Enum.Parse(typeof(IndexingCategory), categoryNode.InnerText)).ToList();
+            var categoryList = categoryNodeList.Cast<XmlNode>().Select(categoryNode => (IndexingCategory)Enum.Parse(typeof(IndexingCategory), categoryNode.InnerText)).ToList();
 
             var removeExtensionList = removeExtensionNodeList.Cast<XmlNode>().Select(extensionNode => extensionNode.InnerText).ToList();
 

@@ -57,7 +57,7 @@ namespace BelsaLor.Controls.Browser
             BrowserListItem browserItem = textBlock.DataContext as BrowserListItem;
             // A file title opens a preview, while the up-folder row and directory rows navigate,
             // because FolderTitle and FileTitle share this handler.
-            if (browserItem.ItemType == BrowserLitItemType.File)
+            if (browserItem.ItemType == BrowserListItemType.File)
             {
                 DoPreview(browserItem);
                 return;
@@ -101,10 +101,10 @@ namespace BelsaLor.Controls.Browser
         {
             switch (itemData.ItemType)
             {
-                case BrowserLitItemType.UpFolder:
+                case BrowserListItemType.UpFolder:
                     Browsing(DirectoryInfo.ParentPath);
                     break;
-                case BrowserLitItemType.Directory:
+                case BrowserListItemType.Directory:
                     Browsing(itemData.ItemData.Path);
                     break;
             }

@@ -23,7 +23,7 @@ namespace BelsaLor.Controls.Device
 {
 	public partial class DeviceController : INotificationObserver
 	{
-		#region :: Initalize
+		#region :: Initialize
 
 		protected static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -134,7 +134,7 @@ namespace BelsaLor.Controls.Device
             if (DeviceSelectionChanged == null)
                 return;
 
-            if (_isInitFlag) // InitDevice() 에서 SelectionChnaged 가 발생해서 그때는 호출되지 않도록 함.
+            if (_isInitFlag) // InitDevice() 에서 SelectionChanged 가 발생해서 그때는 호출되지 않도록 함.
                 return;
 
             // SelectedItem can be null here (for example when the rebuilt list is empty), and

@@ -6,7 +6,7 @@ namespace BelsaLor.Controls.Loading
     /// <summary>
     /// UI Logic for DownloadingIndicator.xaml
     /// </summary>
-    public partial class DownloadingIndicator : UserControl, INdicator
+    public partial class DownloadingIndicator : UserControl, IIndicator
     {
         /// <summary>
         /// Occurs upon cancel

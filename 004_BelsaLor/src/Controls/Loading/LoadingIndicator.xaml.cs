@@ -7,7 +7,7 @@ namespace BelsaLor.Controls.Loading {
 	/// <summary>
 	/// LoadingIndicator.xaml에 대한 상호 작용 논리
 	/// </summary>
-	public partial class LoadingIndicator : UserControl, INdicator {
+	public partial class LoadingIndicator : UserControl, IIndicator {
 
 		// 로딩관련 액션
 		public event CancelDelegate Cancel;

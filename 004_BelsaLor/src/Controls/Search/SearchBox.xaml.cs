@@ -19,7 +19,7 @@ namespace BelsaLor.Controls.Search
 {
     public partial class SearchBox : INotificationObserver
     {
-		#region :: Initilize
+		#region :: Initialize
 
         public delegate void SearchKeyWordChangeDelegate(object sender, SearchKeyWordArgs e);
 

@@ -212,7 +212,7 @@ namespace BelsaLor.Controls.Search
             if (SearchConditionChanged == null)
                 return;
 
-            OnSearchConditonChange();
+            OnSearchConditionChange();
         }
 
         private void ConditionFileType_OnDropDownOpened(object sender, EventArgs e)
@@ -288,14 +288,14 @@ namespace BelsaLor.Controls.Search
             // Sort comes from the item's x:Name in lower case: "latest" or "accuracy". Renaming an
             // item in XAML changes the value sent.
             Sort = sortItem.Name.ToLower();
-            OnSearchConditonChange();
+            OnSearchConditionChange();
         }
 
         private void ConditionDate_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             StartDate = GetStartDate();
             EndDate = GetEndDate();
-            OnSearchConditonChange();
+            OnSearchConditionChange();
         }
 
         private string GetStartDate()
@@ -344,7 +344,7 @@ namespace BelsaLor.Controls.Search
         #endregion
 
         #region 이벤트
-        private void OnSearchConditonChange()
+        private void OnSearchConditionChange()
         {
             if (SearchConditionChanged == null)
                 return;

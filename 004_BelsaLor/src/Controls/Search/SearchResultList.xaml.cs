@@ -53,9 +53,9 @@ namespace BelsaLor.Controls.Search {
         public void SetSearchResultData(DeviceInfoData device, SearchResultData searchResultData) {
             var itemList = new ObservableCollection<SearchResultListItem>();
 
-            var hightLightBrush = (Brush) FindResource("HighLightBrush");
+            var highlightBrush = (Brush) FindResource("HighLightBrush");
             foreach (SearchResultItemData searchResultItem in searchResultData.Items) {
-                var listItem = new SearchResultListItem(device, searchResultItem, hightLightBrush, searchResultData.HighlightKeyword);
+                var listItem = new SearchResultListItem(device, searchResultItem, highlightBrush, searchResultData.HighlightKeyword);
                 itemList.Add(listItem);
                 // Starts one background thumbnail fetch per item as it is added, so the list
                 // appears at once and the thumbnails fill in later.

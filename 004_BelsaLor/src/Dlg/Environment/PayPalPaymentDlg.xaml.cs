@@ -17,14 +17,14 @@ namespace BelsaLor.Dlg.Environment
 {
     public partial class PayPalPaymentDlg : WebBrowserWindow
     {
-        private const string PaymentCommend = "v1/payment";
+        private const string PaymentPath = "v1/payment";
         
         /// <summary>
         /// Return, notify and cancel pages all live under the API's payment command path.
         /// </summary>
-        private readonly string _returnUrl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentCommend,"register_paypal.json");
-        private readonly string _notifyUtl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentCommend, "notify_paypal.json");
-        private readonly string _cancelUrl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentCommend, "cancel_paypal.json");
+        private readonly string _returnUrl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentPath,"register_paypal.json");
+        private readonly string _notifyUrl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentPath, "notify_paypal.json");
+        private readonly string _cancelUrl = string.Format("{0}/{1}/{2}", EnvServer.Instance.ApiDomain, PaymentPath, "cancel_paypal.json");
         private readonly PremiumType _premiumType;
 
         private string _session;
@@ -67,7 +67,7 @@ namespace BelsaLor.Dlg.Environment
                                                                                     {"no_note", "1"},
                                                                                     {"no_shipping", "1"},
                                                                                     {"return", _returnUrl },
-                                                                                    {"notify_url", _notifyUtl },
+                                                                                    {"notify_url", _notifyUrl },
                                                                                     {"cancel_return", _cancelUrl },
                                                                                     {"business", EnvServer.Instance.IsTest ? "merchant-facilitator@shop.example" :"merchant@shop.example" }
                                                                                 };

@@ -127,7 +127,7 @@ namespace BelsaLor.Tasks.Download
             // 1000000 ticks is 0.1 s. For example, 5 MB of 20 MB reports 25.
             if (callbackTime - _agentCallbackTime > 1000000)
             {
-                var progressPercentage = ((double)currentSize / (double)totalSize * 100);
+                var progressPercentage = ((double)currentSize / totalSize * 100);
                 ReportProgress(Convert.ToInt32(progressPercentage));
                 _agentCallbackTime = callbackTime;
             }

@@ -28,7 +28,7 @@ namespace BelsaLor.Tasks.Download
 
         #region Property
 
-        protected INdicator DownloadIndicator;
+        protected IIndicator DownloadIndicator;
         public DeviceInfoData Device { get; private set; }
         public DownloadWorkInfoData DownloadWorkInfo { get; private set; }
         public string DownloadFolderPath { get; private set; }
@@ -75,7 +75,7 @@ namespace BelsaLor.Tasks.Download
             {
                 // This error code is treated as a cancel; every other KMS error goes on to
                 // RunWorkerCompleted as an error.
-                if (ex.ErrorCode == 2005)
+                if (ex.ErrorCode == KMSException.ERR_DOWNLOADCANCEL)
                 {
                     e.Cancel = true;
                 }
@@ -179,7 +179,7 @@ namespace BelsaLor.Tasks.Download
             IndicatorWindow = indicatorWindow;
 
             WorkerReportsProgress = true;
-            INdicator indicator;
+            IIndicator indicator;
             if (IndicatorWindow != null)
             {
                 indicator = IndicatorWindow.ShowDownloadIndicator();

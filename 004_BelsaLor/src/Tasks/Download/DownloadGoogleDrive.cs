@@ -29,7 +29,7 @@ namespace BelsaLor.Tasks.Download
         {
             // Percentage is worked out from the expected size in the work info, not from the
             // server.
-            var progressPercentage = (int)(((double)e.DownloadBytes / (double)DownloadWorkInfo.Size) * 100.0);
+            var progressPercentage = (int)(((double)e.DownloadBytes / DownloadWorkInfo.Size) * 100.0);
             ReportProgress(progressPercentage);
         }
 

@@ -44,15 +44,15 @@ namespace BelsaLor.Tasks.Download
             var index = urlData[1];
             var message = imap.GetMessage(Convert.ToUInt32(uid), true);
             var attachment = message.Attachments[Convert.ToInt32(index)];
-            var bites = new byte[attachment.ContentStream.Length];
-            attachment.ContentStream.Read(bites, 0, (int)attachment.ContentStream.Length);
+            var bytes = new byte[attachment.ContentStream.Length];
+            attachment.ContentStream.Read(bytes, 0, (int)attachment.ContentStream.Length);
             var file = string.Format("{0}\\{1}", DownloadFolderPath, downloadFileName);
             // OpenOrCreate does not truncate, so any old bytes past the new length would stay in
             // the file.
             var bw = new BinaryWriter(new FileStream(file, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None));
             try
             {
-                bw.Write(bites);
+                bw.Write(bytes);
             }
             finally
             {

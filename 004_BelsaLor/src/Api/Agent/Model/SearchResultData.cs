@@ -46,20 +46,18 @@ namespace BelsaLor.Api.Agent.Model
         public List<SearchResultItemData> Items { get; set; }
 
         /// <summary>
-        /// Sorts by the DeviceKind of each result's device, in reverse order, because the other
-        /// object's kind is compared against this one's. Both device keys must be present in
+        /// Sorts by the DeviceKind of each result's device, in ascending order. Both device keys
+        /// must be present in
         /// SharedData's DeviceInfoDataMap, or the indexer throws. A null or non-SearchResultData
         /// argument leaves searchResultData null, and reading its DeviceKey then throws.
         /// </summary>
         public int CompareTo(object obj)
         {
             SearchResultData searchResultData = obj as SearchResultData;
-            // This looks up the other result's device. Taking it first makes the comparison
-            // descending.
-            DeviceInfoData result1 = SharedData.Instance.DeviceInfoDataMap[searchResultData.DeviceKey];
-            DeviceInfoData result2 = SharedData.Instance.DeviceInfoDataMap[DeviceKey];
+            DeviceInfoData otherDevice = SharedData.Instance.DeviceInfoDataMap[searchResultData.DeviceKey];
+            DeviceInfoData thisDevice = SharedData.Instance.DeviceInfoDataMap[DeviceKey];
 
-            return result2.DeviceKind.CompareTo(result1.DeviceKind);
+            return thisDevice.DeviceKind.CompareTo(otherDevice.DeviceKind);
         }
 
     }

@@ -20,9 +20,9 @@ namespace BelsaLor.Api.Was.PropertyConverter
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null)
-                return objectType == typeof(TimeSpan) ? (object)TimeSpan.Zero : default(DateTime);
+                return objectType == typeof(TimeSpan) ? TimeSpan.Zero : default(DateTime);
             if (reader.TokenType == JsonToken.Date)
-                return objectType == typeof(TimeSpan) ? (object)((DateTime)reader.Value).TimeOfDay : (DateTime)reader.Value;
+                return objectType == typeof(TimeSpan) ? ((DateTime)reader.Value).TimeOfDay : (DateTime)reader.Value;
 
             var text = Convert.ToString(reader.Value, CultureInfo.InvariantCulture);
             if (!long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds))
@@ -75,7 +75,7 @@ namespace BelsaLor.Api.Was.PropertyConverter
     {
     }
 
-    public class WasAnnouncePlayformConverter : WasEnumConverter<AnnouncePlatform>
+    public class WasAnnouncePlatformConverter : WasEnumConverter<AnnouncePlatform>
     {
     }
 }

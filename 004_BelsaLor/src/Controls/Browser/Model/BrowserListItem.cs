@@ -8,7 +8,7 @@ namespace BelsaLor.Controls.Browser.Model
     public class BrowserListItem
     {
         public ImageSource IconSource { get; private set; }
-        public BrowserLitItemType ItemType { get; set; }
+        public BrowserListItemType ItemType { get; set; }
         public string Title { get; set; }
         public string Description { get; set; }
         public DirectoryItemData ItemData { get; set; }
@@ -25,15 +25,15 @@ namespace BelsaLor.Controls.Browser.Model
             switch (itemData.ItemType)
             {
                 case DirectoryDataType.Volume:
-                    ItemType = BrowserLitItemType.Directory;
+                    ItemType = BrowserListItemType.Directory;
                     IconSource = new BitmapImage(new System.Uri("/BelsaLor;component/Images/ic_drive.png", System.UriKind.Relative));
                     break;
                 case DirectoryDataType.Directory:
-                    ItemType = BrowserLitItemType.Directory;
+                    ItemType = BrowserListItemType.Directory;
                     IconSource = new BitmapImage(new System.Uri("/BelsaLor;component/Images/ic_folder.png", System.UriKind.Relative));
                     break;
                 case DirectoryDataType.File:
-                    ItemType = BrowserLitItemType.File;
+                    ItemType = BrowserListItemType.File;
                     IconSource = FileUtil.GetFileTypeIcon(FileUtil.GetFileType(itemData.Extension),false);
                     break;
             }

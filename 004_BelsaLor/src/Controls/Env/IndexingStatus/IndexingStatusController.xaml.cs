@@ -30,7 +30,7 @@ namespace BelsaLor.Controls.Env.IndexingStatus
         /// The flag is set to false by the Refresh button and reset to true after a successful
         /// load; the refresh itself never reads it.
         /// </summary>
-        private bool _slientRefresh = true;
+        private bool _silentRefresh = true;
         private bool _isFirst = true;
 
         public IndexingStatusController()
@@ -56,7 +56,7 @@ namespace BelsaLor.Controls.Env.IndexingStatus
          */
         private void ButtonRefresh_OnClick(object sender, RoutedEventArgs e)
         {
-            _slientRefresh = false;
+            _silentRefresh = false;
             DoRefreshIndexingStatus(true);
         }
 
@@ -149,8 +149,8 @@ namespace BelsaLor.Controls.Env.IndexingStatus
                     //
                     InitIndexingStatus(statusList);
 
-                    if (!_slientRefresh)
-                        _slientRefresh = true;
+                    if (!_silentRefresh)
+                        _silentRefresh = true;
                 }, exception =>
                 {
                     LogUtil.Error(Logger, exception.Message, exception);

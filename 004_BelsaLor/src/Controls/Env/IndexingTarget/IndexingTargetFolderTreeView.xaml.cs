@@ -41,7 +41,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             InitializeComponent();
         }
 
-        private void InitRootForlder()
+        private void InitRootFolder()
         {
             IndexingTargeTreeView.Items.Clear();
 
@@ -238,7 +238,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
         /// <param name="node"></param>
         private void CheckNodeState(CheckBoxTreeViewItem node)
         {
-            var checkdCount = 0;
+            var checkedCount = 0;
             var lockedCount = 0;
             var checkedList = new List<string>();
             var uncheckList = new List<string>();
@@ -250,15 +250,15 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             {
                 // A null child is counted as locked and also falls into the else below, so its
                 // path is added to the unchecked list twice; removal is idempotent.
-                if ((item as CheckBoxTreeViewItem).IsChecked == null)
+                if (item.IsChecked == null)
                 {
                     lockedCount++;
                     uncheckList.Add(StringUtil.NormalizePath(item.Tag.ToString()));
                 }
 
-                if ((item as CheckBoxTreeViewItem).IsChecked == true) 
+                if (item.IsChecked == true) 
                 {
-                    checkdCount++;
+                    checkedCount++;
                     checkedList.Add(StringUtil.NormalizePath(item.Tag.ToString()));
                 }
                 else
@@ -268,14 +268,14 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
             }
 
             // All children checked: the child paths are collapsed into the single parent path.
-            if (checkdCount == node.Items.Count)
+            if (checkedCount == node.Items.Count)
             {
                 //모두 체크된경우
                 RemoveContainPath(node.Tag.ToString());
                 AddPath(StringUtil.NormalizePath(node.Tag.ToString()));
                 node.IsChecked = true;
             }
-            else if (checkdCount == 0 && lockedCount > 0)
+            else if (checkedCount == 0 && lockedCount > 0)
             {
                 //unchecked 와 lock이 있다.
                 foreach (var path in uncheckList)
@@ -288,7 +288,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
                 node.IsChecked = null;
             }
 
-            else if (checkdCount > 0)
+            else if (checkedCount > 0)
             {
                 foreach (var path in uncheckList)
                 {
@@ -330,19 +330,19 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
 
             bool? isChecked = false;
 
-            var afolderPath = StringUtil.NormalizePath(folderPath);
+            var normalizedFolderPath = StringUtil.NormalizePath(folderPath);
             // An exact match returns checked at once; otherwise any stored path under this one
             // makes it indeterminate, e.g. "C:\A\B" for "C:\A" but not "C:\AB".
             foreach (var path in _indexingFolderList)
             {
-                var bpath = StringUtil.NormalizePath(path);
-                if (bpath.Equals(afolderPath))
+                var normalizedPath = StringUtil.NormalizePath(path);
+                if (normalizedPath.Equals(normalizedFolderPath))
                 {
                     isChecked = true;
                     break;
                 }
 
-                if (IsUnder(bpath, afolderPath))
+                if (IsUnder(normalizedPath, normalizedFolderPath))
                 {
                     isChecked = null;
                 }
@@ -430,7 +430,7 @@ namespace BelsaLor.Controls.Env.IndexingTarget {
                 }).ObserveOn(this).Subscribe(result =>
                 {
                     this._indexingFolderList = result;
-                    this.InitRootForlder();
+                    this.InitRootFolder();
                 },
                 exception =>
                 {

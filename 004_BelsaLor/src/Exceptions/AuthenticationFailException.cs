@@ -6,13 +6,13 @@ namespace BelsaLor.Exceptions
     /// Authentication failure. It holds nothing beyond an optional message.
     /// </summary>
     [Serializable]
-    public class AutheticationFailException : Exception
+    public class AuthenticationFailException : Exception
     {
-        public AutheticationFailException()
+        public AuthenticationFailException()
         {
         }
 
-        public AutheticationFailException(string msg) : base(msg)
+        public AuthenticationFailException(string msg) : base(msg)
         {
         }
     }

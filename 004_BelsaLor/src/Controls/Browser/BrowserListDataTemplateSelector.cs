@@ -5,7 +5,7 @@ using BelsaLor.Model;
 
 namespace BelsaLor.Controls.Browser
 {
-    public class BroswerListDataTemplateSelector : System.Windows.Controls.DataTemplateSelector
+    public class BrowserListDataTemplateSelector : System.Windows.Controls.DataTemplateSelector
     {
         public override DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container)
         {

@@ -4,7 +4,7 @@ namespace BelsaLor.Controls.Browser.Model {
     /// UpFolder is the entry for going to the parent folder, listed apart from real directories and
     /// files.
     /// </summary>
-    public enum BrowserLitItemType {
+    public enum BrowserListItemType {
         UpFolder,
         Directory,
         File

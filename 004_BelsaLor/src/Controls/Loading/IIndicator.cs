@@ -3,7 +3,7 @@ namespace BelsaLor.Controls.Loading
     /// <summary>
     /// DoCancel and the Cancel event let callers stop a running task from the indicator.
     /// </summary>
-    public interface INdicator
+    public interface IIndicator
     {
         event CancelDelegate Cancel;
         Indicators IndicatorType { get; set; }
