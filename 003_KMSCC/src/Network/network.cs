@@ -69,8 +69,8 @@ namespace KMSCC.Network
         /// </summary>
         private static void m_setKeepAlive(Socket s, bool on, uint time, uint interval)
         {
-            uint dummy = 0; //lenth = 4
-            byte[] inOptionValues = new byte[System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 3]; //lenth = 12
+            uint dummy = 0; //length = 4
+            byte[] inOptionValues = new byte[System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 3]; //length = 12
 
             BitConverter.GetBytes((uint)(on ? 1 : 0)).CopyTo(inOptionValues, 0);
             BitConverter.GetBytes((time)).CopyTo(inOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy)); //多少时间没数据开始检测
@@ -296,7 +296,7 @@ namespace KMSCC.Network
 			{
 				bytes[counter++] = 0xFF;
 			}
-			//now repeate MAC 16 times
+			//now repeat MAC 16 times
 			for (int y =0; y<16;y++)
 			{
 				// Each repetition re-reads the address from its first character.
