@@ -36,14 +36,12 @@ namespace BelsaLor.Api.Was
 
             string content = response.Content;
             dynamic json = JsonConvert.DeserializeObject<dynamic>(content);
-            dynamic ret;
 
             LogUtil.Debug(Logger, json.ToString());
             // The service reports failure inside an HTTP 200 body, so result.status must be
             // checked before result.data is read.
             ApiErrorHandling(json);
-            ret = json.result.data;
-            return ret;
+            return json.result.data;
         }
 
         /// <summary>
@@ -70,13 +68,11 @@ namespace BelsaLor.Api.Was
 
             string content = response.Content;
             dynamic json = JsonConvert.DeserializeObject<dynamic>(content);
-            T ret;
             LogUtil.Debug(Logger, json.ToString());
             ApiErrorHandling(json);
             // The data subtree is re-serialised to text and parsed again, so T must match the
             // shape of result.data; a null data node reaches DeserializeObject as an empty string.
-            ret = JsonConvert.DeserializeObject<T>(json.result.data.ToString());
-            return ret;
+            return JsonConvert.DeserializeObject<T>(json.result.data.ToString());
         }
 
         public virtual T CallApi<T>(Dictionary<string, object> paramsMap = null, [CallerMemberName]string methodName = null)

@@ -98,7 +98,7 @@ namespace BelsaLor.Api.Was.Model
                         return 0;  // PC
                     case DeviceKind.Dropbox:
                     case DeviceKind.GoogleDrive:
-                        return 1;  // Clould
+                        return 1;  // Cloud
                     case DeviceKind.Imap:
                     case DeviceKind.Evernote:
                         return 2;  // Email
