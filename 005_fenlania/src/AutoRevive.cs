@@ -218,7 +218,7 @@ namespace fenlania
         /// <summary>
         /// True only when at least one KIS and at least one KISAgent process exist.
         /// </summary>
-        public bool m_runProcess()
+        public bool m_isProcessRunning()
         {
             Process[] plist = Process.GetProcessesByName(__PROCESSNAME_KIS__);
             if (plist.Length == 0)
